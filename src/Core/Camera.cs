@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace PortalPlane.Core
 {
-	public static class Camera
+	public static class PortalCamera
 	{
 		public static bool SetupPortalCamera(TeleportWorld portal, PortalConfig config)
 		{

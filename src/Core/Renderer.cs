@@ -24,7 +24,7 @@ public class Renderer : MonoBehaviour
     {
         teleportWorld = GetComponent<TeleportWorld>();
 
-        Transform view = Utils.FindChild(transform, "View");
+        Transform view = global::Utils.FindChild(transform, "View");
         if (view == null)
         {
             // Any missing child or component disables this component, so the Update, FixedUpdate
@@ -40,7 +40,7 @@ public class Renderer : MonoBehaviour
             return;
         }
 
-        Transform camera = Utils.FindChild(view, "Camera");
+        Transform camera = global::Utils.FindChild(view, "Camera");
         if (camera == null)
         {
             enabled = false;

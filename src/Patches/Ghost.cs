@@ -48,7 +48,7 @@ public static class Ghost
         if (!player.m_placementGhost.name.StartsWith("pp_plane"))
             return;
 
-        Transform viewMesh = Utils.FindChild(player.m_placementGhost.transform, "View");
+        Transform viewMesh = global::Utils.FindChild(player.m_placementGhost.transform, "View");
         if (viewMesh != null)
         {
             MeshRenderer meshRenderer = viewMesh.GetComponent<MeshRenderer>();
@@ -57,7 +57,7 @@ public static class Ghost
                 meshRenderer.enabled = false;
             }
 
-            Transform cameraVisuals = Utils.FindChild(viewMesh, "Camera");
+            Transform cameraVisuals = global::Utils.FindChild(viewMesh, "Camera");
             if (cameraVisuals != null)
             {
                 // Goes through SetActive(false); the child name "Camera" does not start with

@@ -82,7 +82,7 @@ public static class Live
             YAML.PortalConfig portalConfig = YAML.Portal.GetPortalConfig(name);
             if (portalConfig == null) return;
 
-            Core.Camera.SetupPortalCamera(__instance, portalConfig);
+            Core.PortalCamera.SetupPortalCamera(__instance, portalConfig);
         }
     }
 }

@@ -114,7 +114,7 @@ namespace PortalPlane.Patches
                 return true;
             }
 
-            ZDO receivingPortalZDO = ZDOMan.instance.GetZDO(connectionZDOID);
+            global::ZDO receivingPortalZDO = ZDOMan.instance.GetZDO(connectionZDOID);
 
             if (receivingPortalZDO == null)
             {
@@ -185,7 +185,7 @@ namespace PortalPlane.Patches
             ZDOID targetPortalID = sourceNView.GetZDO().GetConnectionZDOID(ZDOExtraData.ConnectionType.Portal);
             if (targetPortalID == ZDOID.None) return;
 
-            ZDO targetPortalZDO = ZDOMan.instance.GetZDO(targetPortalID);
+            global::ZDO targetPortalZDO = ZDOMan.instance.GetZDO(targetPortalID);
             if (targetPortalZDO == null)
             {
                 // Same deferred load as in Teleport_Prefix: request the target ZDO and try again
@@ -390,7 +390,7 @@ namespace PortalPlane.Patches
         /// <summary>
         /// Set portal error state
         /// </summary>
-        public static void SetPortalErrors(ZDO zdo, List<PortalPlane.Core.Validator.ValidationError> errors)
+        public static void SetPortalErrors(global::ZDO zdo, List<PortalPlane.Core.Validator.ValidationError> errors)
         {
             if (zdo == null) return;
             string errorString = SerializeErrors(errors);
@@ -401,7 +401,7 @@ namespace PortalPlane.Patches
         /// <summary>
         /// Clear portal error state
         /// </summary>
-        public static void ClearPortalErrors(ZDO zdo)
+        public static void ClearPortalErrors(global::ZDO zdo)
         {
             if (zdo == null) return;
             zdo.Set("PortalPlane_Errors", "");

@@ -484,7 +484,7 @@ public static class Piece
         }
         else if (Enum.TryParse(config.Category, out BuildPieceCategory category))
         {
-          piece.m_category = category;
+          piece.m_category = (global::Piece.PieceCategory)category;
         }
       }
 

@@ -7,7 +7,6 @@ using System.Globalization;
 using System;
 using JetBrains.Annotations;
 using UnityEngine;
-using static PortalPlane.YAML.YmlDefaultFiles;
 
 namespace PortalPlane.YAML.Utils;
 
