@@ -32,7 +32,7 @@ public class Image : MonoBehaviour
 
     /// <summary>
     /// Called from FixedUpdate. It starts a capture when the link appears or changes, then reloads
-    /// the cached textures about once per second of fixed time.
+    /// the cached textures once per ImagePortalUpdateInterval seconds of fixed time (default 1).
     /// </summary>
     public void UpdateFixed()
     {
@@ -60,10 +60,10 @@ public class Image : MonoBehaviour
             StartCoroutine(CaptureSnapshotsRoutine());
         }
 
-        // Accumulates fixed time so the cache lookup below runs about once per second rather than
-        // every physics step.
+        // Accumulates fixed time so the cache lookup below runs once per update interval rather
+        // than every physics step.
         imageUpdateCounter += Time.fixedDeltaTime;
-        if (imageUpdateCounter < 1f)
+        if (imageUpdateCounter < (config.ImagePortalUpdateInterval ?? 1f))
         {
             return;
         }

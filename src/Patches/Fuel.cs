@@ -145,10 +145,21 @@ namespace PortalPlane.Patches
             // Decrement fuel level by configured rate
             float fuelConsumptionRate = config.FuelConsumptionRate ?? 1.0f;
             // The rate is cut to an integer and the level is clamped at zero. Example: level 3
-            // with rate 5 gives 0. Only the ZDO number changes; the container items are left as
-            // they are.
+            // with rate 5 gives 0. The burnt items are taken out of the container as well, so the
+            // next sync counts the same number.
             int newLevel = Mathf.Max(0, currentLevel - (int)fuelConsumptionRate);
             nview.GetZDO().Set("PortalPlane_FuelLevel", newLevel);
+
+            int toBurn = currentLevel - newLevel;
+            Inventory inventory = portal.GetComponent<Container>()?.GetInventory();
+            foreach (ItemDrop.ItemData item in inventory?.GetAllItems().ToList() ?? new List<ItemDrop.ItemData>())
+            {
+                if (toBurn <= 0) break;
+                if (item.m_dropPrefab == null || item.m_dropPrefab.name != config.FuelItem) continue;
+                int burnt = Mathf.Min(toBurn, item.m_stack);
+                inventory.RemoveItem(item, burnt);
+                toBurn -= burnt;
+            }
            
         }
        

@@ -10,11 +10,12 @@ namespace PortalPlane.Patches
     public static class ZDO
     {
         /// <summary>
-        /// Replaces only the first float constant 5 in the coroutine with a call, so the reconnect
-        /// wait becomes configurable; any later 5f stays untouched.
+        /// Replaces only the first float constant 5 in the coroutine's enumerator (its MoveNext, where
+        /// an iterator's body lives) with a call, so the reconnect wait becomes configurable; any later
+        /// 5f stays untouched.
         /// </summary>
         [HarmonyTranspiler]
-        [HarmonyPatch("ConnectPortalsCoroutine")]
+        [HarmonyPatch("ConnectPortalsCoroutine", MethodType.Enumerator)]
         public static IEnumerable<CodeInstruction> ConnectPortalsCoroutine_Transpiler(IEnumerable<CodeInstruction> instructions)
         {
             var instructionsList = new List<CodeInstruction>(instructions);

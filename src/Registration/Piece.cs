@@ -74,6 +74,7 @@ namespace PortalPlane.Registration
             RegisterVanillaPortals();
             RegisterStandardPlanes(bundleName);
             RegisterPermanentPlanes(bundleName);
+            RegisterFramePlanes(bundleName);
             RegisterSpecialPlanes(bundleName);
             RegisterVFXPlanes(bundleName);
             

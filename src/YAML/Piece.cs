@@ -697,12 +697,12 @@ public static class Piece
 
       if (cfg.DamageModifiers != null && cfg.DamageModifiers.Count > 0)
       {
-        sb.AppendLine("  # Damage Resistances:");
+        sb.AppendLine(PadToColumn("  damage_modifiers:", 100) + "# Damage Resistances");
         foreach (KeyValuePair<string, string> dm in cfg.DamageModifiers)
         {
-          // A key such as "Fire" is written as fire_modifier, which is a different name from the
-          // damage_modifiers map that the deserializer reads.
-          sb.AppendLine(PadToColumn($"  {dm.Key.ToLower()}_modifier: {dm.Value}", 100) + $"# Default: {dm.Value} | Options: Normal, Resistant, Weak, Immune, Ignore, VeryResistant, VeryWeak | Damage modifier for {dm.Key}");
+          // Each damage type is a key of the damage_modifiers map that the deserializer reads, for
+          // example "Fire: Resistant".
+          sb.AppendLine(PadToColumn($"    {dm.Key}: {dm.Value}", 100) + $"# Default: {dm.Value} | Options: Normal, Resistant, Weak, Immune, Ignore, VeryResistant, VeryWeak | Damage modifier for {dm.Key}");
         }
       }
       sb.AppendLine();

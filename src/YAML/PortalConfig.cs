@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using YamlDotNet.Serialization;
 
 namespace PortalPlane.YAML
 {
@@ -270,6 +271,7 @@ namespace PortalPlane.YAML
         /// Sound playback at portal for state changes.
         /// When true, sound feedback is played for transport success/failure conditions.
         /// </summary>
+        [YamlMember(Alias = "sfx_feedback_enabled")]
         public bool? SFXFeedbackEnabled { get; set; }
 
         /// <summary>
@@ -277,18 +279,21 @@ namespace PortalPlane.YAML
         /// Cooldown in seconds between repeated failure SFX notifications.
         /// Prevents sound spam while ensuring timely feedback for repeated failures.
         /// </summary>
+        [YamlMember(Alias = "sfx_interval")]
         public float? SFXInterval { get; set; }
 
         /// <summary>
         /// PortalSFXSuccess: Sound event ID (e.g. "sfx_open_portal"), Default: "" (empty = use shared config)
         /// Sound effect when attempting successful transportation of items.
         /// </summary>
+        [YamlMember(Alias = "portal_sfx_success")]
         public string PortalSFXSuccess { get; set; }
 
         /// <summary>
         /// PortalSFXFailed: Sound event ID (e.g. "sfx_closed_portal"), Default: "" (empty = use shared config)
         /// Sound effect when unable to transport items.
         /// </summary>
+        [YamlMember(Alias = "portal_sfx_failed")]
         public string PortalSFXFailed { get; set; }
         
         /// <summary>
@@ -296,6 +301,7 @@ namespace PortalPlane.YAML
         /// Particle effect spawning for state changes.
         /// When true, VFX feedback is displayed for transport success/failure conditions.
         /// </summary>
+        [YamlMember(Alias = "vfx_feedback_enabled")]
         public bool? VFXFeedbackEnabled { get; set; }
 
         /// <summary>
@@ -303,18 +309,21 @@ namespace PortalPlane.YAML
         /// Cooldown in seconds between repeated failure VFX notifications.
         /// Prevents visual spam while ensuring timely feedback for repeated failures.
         /// </summary>
+        [YamlMember(Alias = "vfx_interval")]
         public float? VFXInterval { get; set; }
 
         /// <summary>
         /// PortalVFXSuccess: VFX prefab name (e.g. "vfx_Place_stone_floor"), Default: "" (empty = use shared config)
         /// Visual effect when attempting successful transportation of items.
         /// </summary>
+        [YamlMember(Alias = "portal_vfx_success")]
         public string PortalVFXSuccess { get; set; }
 
         /// <summary>
         /// PortalVFXFailed: VFX prefab name (e.g. "vfx_HitSparks"), Default: "" (empty = use shared config)
         /// Visual effect when unable to transport items.
         /// </summary>
+        [YamlMember(Alias = "portal_vfx_failed")]
         public string PortalVFXFailed { get; set; }
 
         /// <summary>

@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using PortalPlane.Example;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PortalPlane.Tests;
+
+/// <summary>
+/// The plug-in is started once per test run, as the loader starts it, in an empty folder; each
+/// test builds its own world around it.
+/// </summary>
+public static class Host
+{
+	public static readonly string Folder = Path.Combine(Path.GetTempPath(), "portalplane-tests-" + Guid.NewGuid().ToString("N"));
+	public static readonly string ConfigFolder = Path.Combine(Folder, "BepInEx", "config", "WelriDor", "PortalPlane");
+	private static PortalPlanePlugin plugin;
+
+	public static PortalPlanePlugin Start()
+	{
+		if (plugin != null) return plugin;
+		Directory.CreateDirectory(Folder);
+		Directory.SetCurrentDirectory(Folder);
+		return plugin = GameWorld.StartPlugin();
+	}
+}
