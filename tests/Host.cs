@@ -24,4 +24,17 @@ public static class Host
 		Directory.SetCurrentDirectory(Folder);
 		return plugin = GameWorld.StartPlugin();
 	}
+
+	/// <summary>Steps frames while real time passes, for work that arrives from other threads (file watches, disk).</summary>
+	public static bool Until(Func<bool> condition, double realSeconds = 5)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > realSeconds) return false;
+			System.Threading.Thread.Sleep(10);
+			UnityEngine.Loop.Step();
+		}
+		return true;
+	}
 }

@@ -126,7 +126,7 @@ public class ZDOMan
 	public static ZDOMan instance;
 	private static long sessionId = 1;
 	private readonly Dictionary<ZDOID, ZDO> objects = new();
-	private uint nextId = 1;
+	private static uint nextId = 1;
 	/// <summary>ZDOs asked for with RequestZDO, in order.</summary>
 	public readonly List<ZDOID> m_requested = new();
 	/// <summary>ZDOs pushed to peers with ForceSendZDO, in order.</summary>
