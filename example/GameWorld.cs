@@ -67,10 +67,12 @@ public sealed class GameWorld : IDisposable
 		return component;
 	}
 
+	/// <summary>A prefab under the inactive Prefabs object; its components are added there, so they never wake.</summary>
 	public GameObject Prefab(string name, params Type[] components)
 	{
-		var prefab = new GameObject(name, components);
+		var prefab = new GameObject(name);
 		prefab.transform.SetParent(Prefabs.transform, false);
+		foreach (Type component in components) prefab.AddComponent(component);
 		return prefab;
 	}
 
