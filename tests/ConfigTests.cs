@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using PortalPlane.Example;
+using UnityEngine;
+using Xunit;
+
+namespace PortalPlane.Tests;
+
+/// <summary>Planes registered as build pieces; Portals.yml and Pieces.yml written, reloaded and applied.</summary>
+public class ConfigTests
+{
+	internal static readonly string PortalsYml = Path.Combine(Host.ConfigFolder, "Portals.yml");
+	internal static readonly string PiecesYml = Path.Combine(Host.ConfigFolder, "Pieces.yml");
+
+	/// <summary>The file's text with the first "key:" line of that top-level block set to the value.</summary>
+	internal static string Set(string yaml, string block, string key, string value)
+	{
+		string[] lines = yaml.Split('\n');
+		int start = Array.IndexOf(lines, block + ":");
+		int line = Enumerable.Range(start, lines.Length - start).First(i => lines[i].StartsWith("  " + key + ":"));
+		lines[line] = $"  {key}: {value}";
+		return string.Join("\n", lines);
+	}
+
+	private static string Block(string yaml, string block) =>
+		string.Join("\n", yaml.Split('\n').SkipWhile(l => l != block + ":").Skip(1).TakeWhile(l => !l.EndsWith(":") || l.StartsWith(" ")));
+
+	/// <summary>The plug-in's one ConfigSync, as its Awake hands it to the settings at a start.</summary>
+	internal static ServerSync.ConfigSync Sync =>
+		(ServerSync.ConfigSync)typeof(PortalPlanePlugin).GetField("ConfigSync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
+	private static bool InTable(GameWorld world, string tool, GameObject prefab) =>
+		world.Db.GetItemPrefab(tool).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces.Contains(prefab);
+
+	[Fact]
+	public void EveryPlaneIsRegisteredInBothFilesAndTheBuildMenu()
+	{
+		Host.Start();
+		Assert.Equal(34, File.ReadAllLines(PortalsYml).Count(l => l.Length > 0 && char.IsLetter(l[0])));
+		Assert.Equal(43, File.ReadAllLines(PiecesYml).Count(l => l.Length > 0 && char.IsLetter(l[0])));
+
+		using var world = new GameWorld();
+		GameObject frame = world.Scene.GetPrefab("pp_plane_void_frame");
+		Assert.NotNull(frame);
+		Assert.True(InTable(world, "Hammer", frame));
+		Assert.False(InTable(world, "Hoe", frame));
+	}
+
+	[Fact]
+	public void SavingPortalsYmlReachesPlacedPlanesAndTheSfxKeys()
+	{
+		Host.Start();
+		string original = File.ReadAllText(PortalsYml);
+		using var world = new GameWorld();
+		TeleportWorld fire = world.Place("pp_plane_fire", Vector3.zero, 0f, "config");
+		try
+		{
+			File.WriteAllText(PortalsYml, Set(Set(original, "pp_plane_fire", "activation_range", "8"), "portal_wood", "sfx_feedback_enabled", "true"));
+			Assert.True(Host.Until(() => fire.m_activationRange == 8f));
+			Assert.True(YAML.Portal.GetPortalConfig("portal_wood").SFXFeedbackEnabled);
+		}
+		finally
+		{
+			File.WriteAllText(PortalsYml, original);
+			Host.Until(() => YAML.Portal.GetPortalConfig("portal_wood").SFXFeedbackEnabled == false);
+		}
+	}
+
+	[Fact]
+	public void SavingPiecesYmlReachesThePrefabAndTheToolAndSurvivesARestart()
+	{
+		Host.Start();
+		string original = File.ReadAllText(PiecesYml);
+		using var world = new GameWorld();
+		GameObject wood = world.Scene.GetPrefab("portal_wood");
+		string edited = original.Replace("portal_wood:\n" + Block(original, "portal_wood") + "\n",
+			"portal_wood:\n  name: Gate\n  health: 500\n  damage_modifiers:\n    Fire: Resistant\n  tools: Hoe\n  category: Furniture\n  required_items:\n    Stone: 5\n\n");
+		try
+		{
+			File.WriteAllText(PiecesYml, edited);
+			Assert.True(Host.Until(() => wood.GetComponent<Piece>().m_name == "Gate"));
+			Piece piece = wood.GetComponent<Piece>();
+			Assert.Equal(("Stone", 5), (piece.m_resources.Single().m_resItem.name, piece.m_resources.Single().m_amount));
+			Assert.Equal(Piece.PieceCategory.Furniture, piece.m_category);
+			Assert.Equal(500f, wood.GetComponent<WearNTear>().m_health);
+			Assert.Equal(HitData.DamageModifier.Resistant, wood.GetComponent<WearNTear>().m_damages.m_fire);
+			Assert.False(InTable(world, "Hammer", wood));
+			Assert.True(InTable(world, "Hoe", wood));
+
+			// A restart reads the file, merges it and writes it anew: the modifier is read back.
+			YAML.Piece.Initialize(Sync);
+			YAML.Piece.FinalizeAndSave();
+			string block = Block(File.ReadAllText(PiecesYml), "portal_wood");
+			Assert.Contains("  damage_modifiers:", block);
+			Assert.Contains("    Fire: Resistant", block);
+		}
+		finally
+		{
+			File.WriteAllText(PiecesYml, original);
+			Host.Until(() => InTable(world, "Hammer", wood));
+		}
+	}
+
+	[Fact]
+	public void AFileThatFailsToParseIsReportedWithItsLineAndLeftAsItIs()
+	{
+		Host.Start();
+		string original = File.ReadAllText(PortalsYml);
+		int line = Array.IndexOf(original.Split('\n'), "pp_plane_fire:") + 3;
+		string broken = Set(original, "pp_plane_fire", "activation_range", "8: 9");
+		int logged = BepInEx.Logging.Logger.Lines.Count;
+		try
+		{
+			File.WriteAllText(PortalsYml, broken);
+			Assert.True(Host.Until(() => BepInEx.Logging.Logger.Lines.Skip(logged).Any(l => l.Contains("[Portal.yml] Error loading config"))));
+			Assert.Equal(0f, YAML.Portal.GetPortalConfig("pp_plane_fire").ActivationRange);
+
+			// At a restart the merge stops at the fault and leaves the file for the user to mend.
+			YAML.Portal.Initialize(Sync);
+			YAML.Portal.FinalizeAndSave();
+			Assert.Contains(BepInEx.Logging.Logger.Lines.Skip(logged), l => l.Contains($"[Portal.yml] Location: Line {line},"));
+			Assert.Equal(broken, File.ReadAllText(PortalsYml));
+		}
+		finally
+		{
+			File.WriteAllText(PortalsYml, original);
+		}
+	}
+
+	[Fact]
+	public void TheFirstSpawnAppliesPiecesYmlAndLaterSpawnsDoNot()
+	{
+		Host.Start();
+		using var world = new GameWorld();
+		Piece wood = world.Scene.GetPrefab("portal_wood").GetComponent<Piece>();
+		Assert.Empty(wood.m_resources);
+		world.Game.RequestRespawn(0f);
+		Assert.Equal(new[] { ("GreydwarfEye", 10), ("FineWood", 20), ("SurtlingCore", 2) }, wood.m_resources.Select(r => (r.m_resItem.name, r.m_amount)));
+
+		Loop.Step(0.1f);
+		Assert.False(world.Game.m_firstSpawn);
+		wood.m_resources = new Piece.Requirement[0];
+		world.Game.RequestRespawn(0f);
+		Assert.Empty(wood.m_resources);
+	}
+}
