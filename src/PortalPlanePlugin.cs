@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BepInEx;
@@ -34,16 +35,24 @@ public class PortalPlanePlugin : BaseUnityPlugin
 	}
 
 	/// <summary>
-	/// A save of Portals.yml or Pieces.yml reloads that file on the main thread.
+	/// A save of Portals.yml or Pieces.yml reloads that file on the main thread, once for the
+	/// changes that arrive before the reload runs.
 	/// </summary>
 	private void WatchYamlFiles()
 	{
+		HashSet<string> pending = new();
 		_yamlWatcher = new FileSystemWatcher(Path.Combine(Paths.ConfigPath, Author, ModName), "*.yml");
-		_yamlWatcher.Changed += (_, e) => ThreadingHelper.Instance.StartSyncInvoke(() =>
+		_yamlWatcher.Changed += (_, e) =>
 		{
-			if (e.Name == "Portals.yml") PortalPlane.YAML.Portal.ReloadAndApply();
-			else if (e.Name == "Pieces.yml") PortalPlane.YAML.Piece.ReloadAndApply();
-		});
+			lock (pending)
+				if (!pending.Add(e.Name)) return;
+			ThreadingHelper.Instance.StartSyncInvoke(() =>
+			{
+				lock (pending) pending.Remove(e.Name);
+				if (e.Name == "Portals.yml") PortalPlane.YAML.Portal.ReloadAndApply();
+				else if (e.Name == "Pieces.yml") PortalPlane.YAML.Piece.ReloadAndApply();
+			});
+		};
 		_yamlWatcher.IncludeSubdirectories = false;
 		_yamlWatcher.EnableRaisingEvents = true;
 	}
