@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using PortalPlane.Example;
 using Xunit;
 
@@ -19,10 +20,17 @@ public static class Host
 
 	public static PortalPlanePlugin Start()
 	{
-		if (plugin != null) return plugin;
-		Directory.CreateDirectory(Folder);
-		Directory.SetCurrentDirectory(Folder);
-		return plugin = GameWorld.StartPlugin();
+		if (plugin == null)
+		{
+			Directory.CreateDirectory(Folder);
+			Directory.SetCurrentDirectory(Folder);
+			plugin = GameWorld.StartPlugin();
+		}
+		// A file written by an earlier test is reloaded by the plug-in's file watch shortly after:
+		// that reload is let through first, so it can't replace settings a test sets in memory.
+		Until(() => Directory.GetFiles(ConfigFolder, "*.yml").All(f => (DateTime.UtcNow - File.GetLastWriteTimeUtc(f)).TotalSeconds > 1.5), 30);
+		UnityEngine.Loop.Step();
+		return plugin;
 	}
 
 	/// <summary>Steps frames while real time passes, for work that arrives from other threads (file watches, disk).</summary>
