@@ -12,7 +12,6 @@ namespace PortalPlane.Tests;
 /// <summary>Colour, sound and effect feedback on the game's own portals, set in Portals.yml (issue 9).</summary>
 public class FeedbackTests
 {
-	private static readonly string File_ = Path.Combine(Host.ConfigFolder, "Portals.yml");
 	private static PortalConfig Wood => Portal.GetPortalConfig("portal_wood");
 
 	private static readonly string[] Settings =
@@ -31,19 +30,8 @@ public class FeedbackTests
 	[Fact]
 	public void WoodPortalsGlowAndSpawnTheirEffectsAtTheirIntervals()
 	{
-		Host.Start();
-		string original = File.ReadAllText(File_);
-		string[] lines = original.Split('\n');
-		int start = Array.IndexOf(lines, "portal_wood:");
-		foreach (string setting in Settings)
+		Host.WithPortalSettings("portal_wood", () => Wood?.SFXFeedbackEnabled == true, Settings, () =>
 		{
-			string key = setting.Split(':')[0] + ":";
-			lines[Enumerable.Range(start, lines.Length - start).First(i => lines[i].TrimStart().StartsWith(key))] = "  " + setting;
-		}
-		try
-		{
-			File.WriteAllText(File_, string.Join("\n", lines));
-			Assert.True(Host.Until(() => Wood?.SFXFeedbackEnabled == true));
 			Assert.Equal(("sfx_pp_wood_build", true, 2.7f, "fx_pp_portal_connected_vanilla"), (Wood.PortalSFXSuccess, Wood.VFXFeedbackEnabled, Wood.VFXInterval, Wood.PortalVFXSuccess));
 
 			using var world = new GameWorld();
@@ -70,13 +58,8 @@ public class FeedbackTests
 			Assert.NotNull(world.Scene.GetPrefab("fx_pp_wood_hit"));
 			a.m_nview.InvokeRPC(ZNetView.Everybody, "PortalPlane_SpawnVFX", "fx_pp_wood_hit");
 			Assert.Equal(0, SpawnedAbove(a, "fx_pp_wood_hit", 1.8f));
-		}
-		finally
-		{
 			foreach (GameObject effect in Object.FindObjectsByType<GameObject>(FindObjectsSortMode.None).Where(g => g.name.Contains("_pp_")))
 				Object.Destroy(effect);
-			File.WriteAllText(File_, original);
-			Host.Until(() => Wood?.SFXFeedbackEnabled == false);
-		}
+		});
 	}
 }

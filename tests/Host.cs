@@ -45,4 +45,30 @@ public static class Host
 		}
 		return true;
 	}
+
+	/// <summary>Saves Portals.yml with the settings in the entry, waits until they are loaded, runs the test, saves the file back.</summary>
+	public static void WithPortalSettings(string entry, Func<bool> loaded, string[] settings, Action test)
+	{
+		Start();
+		string file = Path.Combine(ConfigFolder, "Portals.yml");
+		string original = File.ReadAllText(file);
+		string[] lines = original.Split('\n');
+		int start = Array.IndexOf(lines, entry + ":");
+		foreach (string setting in settings)
+		{
+			string key = setting.Split(':')[0] + ":";
+			lines[Enumerable.Range(start, lines.Length - start).First(i => lines[i].TrimStart().StartsWith(key))] = "  " + setting;
+		}
+		try
+		{
+			File.WriteAllText(file, string.Join("\n", lines));
+			Assert.True(Until(loaded));
+			test();
+		}
+		finally
+		{
+			File.WriteAllText(file, original);
+			Until(() => !loaded());
+		}
+	}
 }

@@ -12,33 +12,9 @@ namespace PortalPlane.Tests;
 /// <summary>Planes link by tag in the game's connect loop while their Portals.yml checks pass (issue 4).</summary>
 public class LinkTests
 {
-	private static readonly string File_ = Path.Combine(Host.ConfigFolder, "Portals.yml");
 	private static PortalConfig Vertical => Portal.GetPortalConfig("pp_plane_vertical");
 
-	/// <summary>Saves Portals.yml with the settings in the pp_plane_vertical entry, runs the test, saves the file back.</summary>
-	private static void WithSettings(Func<bool> loaded, string[] settings, Action test)
-	{
-		Host.Start();
-		string original = File.ReadAllText(File_);
-		string[] lines = original.Split('\n');
-		int start = Array.IndexOf(lines, "pp_plane_vertical:");
-		foreach (string setting in settings)
-		{
-			string key = setting.Split(':')[0] + ":";
-			lines[Enumerable.Range(start, lines.Length - start).First(i => lines[i].TrimStart().StartsWith(key))] = "  " + setting;
-		}
-		try
-		{
-			File.WriteAllText(File_, string.Join("\n", lines));
-			Assert.True(Host.Until(loaded));
-			test();
-		}
-		finally
-		{
-			File.WriteAllText(File_, original);
-			Host.Until(() => !loaded());
-		}
-	}
+	private static void WithSettings(Func<bool> loaded, string[] settings, Action test) => Host.WithPortalSettings("pp_plane_vertical", loaded, settings, test);
 
 	private static string Errors(TeleportWorld portal) => portal.m_nview.GetZDO().GetString("PortalPlane_Errors");
 
