@@ -34,7 +34,7 @@ public sealed class GameWorld : IDisposable
 		Db = Add<ObjectDB>("_ObjectDB", db =>
 		{
 			foreach (string item in new[] { "Wood", "Stone", "Coal", "Coins", "GreydwarfEye", "FineWood", "SurtlingCore", "Grausten", "MoltenCore" })
-				db.m_items.Add(Item(item, item != "Stone" || true));
+				db.m_items.Add(Item(item, true));
 			foreach (string tool in new[] { "Hammer", "Hoe", "Cultivator" })
 			{
 				GameObject prefab = Item(tool, true);
