@@ -104,12 +104,9 @@ namespace BepInEx.Logging
 		public ManualLogSource(string sourceName) => SourceName = sourceName;
 
 		public void Log(LogLevel level, object data) => Logger.Write($"[{level,-7}:{SourceName,10}] {data}");
-		public void LogFatal(object data) => Log(LogLevel.Fatal, data);
 		public void LogError(object data) => Log(LogLevel.Error, data);
 		public void LogWarning(object data) => Log(LogLevel.Warning, data);
-		public void LogMessage(object data) => Log(LogLevel.Message, data);
 		public void LogInfo(object data) => Log(LogLevel.Info, data);
-		public void LogDebug(object data) => Log(LogLevel.Debug, data);
 	}
 
 	public static class Logger
@@ -157,24 +154,10 @@ namespace BepInEx.Configuration
 		}
 	}
 
-	public abstract class AcceptableValueBase
-	{
-		public abstract bool IsValid(object value);
-		public abstract string ToDescriptionString();
-	}
-
 	public class ConfigDescription
 	{
 		public string Description { get; }
-		public AcceptableValueBase AcceptableValues { get; }
-		public object[] Tags { get; }
-
-		public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
-		{
-			Description = description ?? "";
-			AcceptableValues = acceptableValues;
-			Tags = tags ?? Array.Empty<object>();
-		}
+		public ConfigDescription(string description) => Description = description ?? "";
 	}
 
 	public class ConfigDefinition
@@ -241,8 +224,6 @@ namespace BepInEx.Configuration
 		private readonly BepInPlugin owner;
 		public string ConfigFilePath { get; }
 		public bool SaveOnConfigSet { get; set; } = true;
-
-		public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
 
 		public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
 		{

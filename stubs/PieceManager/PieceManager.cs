@@ -70,8 +70,6 @@ namespace PieceManager
 	public class CraftingStationList
 	{
 		public readonly List<CraftingStationConfig> Stations = new();
-		public void Set(CraftingTable table) => Stations.Add(new CraftingStationConfig { Table = table });
-		public void Set(string customTable) => Stations.Add(new CraftingStationConfig { Table = CraftingTable.Custom, custom = customTable });
 	}
 
 	public struct ExtensionConfig
@@ -84,13 +82,11 @@ namespace PieceManager
 	public class ExtensionList
 	{
 		public readonly List<ExtensionConfig> ExtensionStations = new();
-		public void Set(CraftingTable table, int maxStationDistance = 5) => ExtensionStations.Add(new ExtensionConfig { Table = table, maxStationDistance = maxStationDistance });
 	}
 
 	public struct SpecialProperties
 	{
 		public bool AdminOnly;
-		public bool NoConfig;
 	}
 
 	public class BuildPiece
@@ -146,8 +142,6 @@ namespace PieceManager
 		private static readonly Dictionary<string, Piece.PieceCategory> customCategories = new();
 		/// <summary>Set when the build menu's tabs must be made anew.</summary>
 		public static bool CategoryRefreshNeeded;
-		/// <summary>The build menu's tab names, as CreateCategoryTabs last made them.</summary>
-		public static readonly List<string> CategoryTabs = new();
 
 		public static GameObject RegisterPrefab(string assetBundleFileName, string prefabName, string folderName = "assets")
 		{
@@ -165,15 +159,8 @@ namespace PieceManager
 			return category;
 		}
 
-		/// <summary>Makes the tabs anew, built-in categories first, then the custom ones, when a refresh is needed.</summary>
-		public static void CreateCategoryTabs()
-		{
-			if (!CategoryRefreshNeeded) return;
-			CategoryRefreshNeeded = false;
-			CategoryTabs.Clear();
-			CategoryTabs.AddRange(Enum.GetNames(typeof(Piece.PieceCategory)).Where(n => n != "Max" && n != "All"));
-			CategoryTabs.AddRange(customCategories.OrderBy(c => c.Value).Select(c => c.Key));
-		}
+		/// <summary>The build menu's tabs are drawn by the game's UI, which is not rebuilt here: a refresh only clears the flag.</summary>
+		public static void CreateCategoryTabs() => CategoryRefreshNeeded = false;
 
 		[HarmonyPatch(typeof(ZNetScene), nameof(ZNetScene.Awake))]
 		private static class AddToScene
@@ -194,8 +181,6 @@ namespace PieceManager
 			private static void Postfix(ObjectDB __instance)
 			{
 				foreach (BuildPiece piece in BuildPiece.registeredPieces) piece.Apply(__instance);
-				CategoryRefreshNeeded = true;
-				CreateCategoryTabs();
 			}
 		}
 	}

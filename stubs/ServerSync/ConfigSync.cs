@@ -14,9 +14,7 @@ namespace ServerSync
 	public class ConfigSync
 	{
 		internal static readonly List<ConfigSync> All = new();
-		private readonly List<OwnConfigEntryBase> entries = new();
 		internal readonly List<CustomSyncedValueBase> customValues = new();
-		private ZRoutedRpc registeredOn;
 
 		public string Name { get; }
 		public string DisplayName { get; set; }
@@ -27,7 +25,6 @@ namespace ServerSync
 		{
 			Name = name;
 			All.Add(this);
-			Listen();
 		}
 
 		internal string RpcName => Name + " ConfigSync";
@@ -35,24 +32,11 @@ namespace ServerSync
 		/// <summary>The server, or a game with no network, owns the values.</summary>
 		public static bool IsSourceOfTruth => ZNet.instance == null || ZNet.instance.IsServer();
 
-		public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> configEntry)
-		{
-			var entry = new SyncedConfigEntry<T>(configEntry);
-			entries.Add(entry);
-			return entry;
-		}
-
-		internal void Listen()
-		{
-			if (ZRoutedRpc.instance == null || registeredOn == ZRoutedRpc.instance) return;
-			registeredOn = ZRoutedRpc.instance;
-			registeredOn.Register<string, object>(RpcName, Receive);
-		}
+		public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> configEntry) => new(configEntry);
 
 		internal void Send(CustomSyncedValueBase value)
 		{
 			if (ZNet.instance == null || !ZNet.instance.IsServer()) return;
-			Listen();
 			ZRoutedRpc.instance?.InvokeRoutedRPC(ZRoutedRpc.Everybody, RpcName, value.Identifier, value.BoxedValue);
 		}
 
@@ -67,7 +51,7 @@ namespace ServerSync
 		{
 			private static void Postfix()
 			{
-				foreach (ConfigSync sync in All) sync.Listen();
+				foreach (ConfigSync sync in All) ZRoutedRpc.instance.Register<string, object>(sync.RpcName, sync.Receive);
 			}
 		}
 	}

@@ -8,8 +8,6 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-	public interface ILogHandler { }
-
 	public static class Debug
 	{
 		/// <summary>Where the engine's log goes; the console by default.</summary>
@@ -17,8 +15,6 @@ namespace UnityEngine
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void Log(object message) => Sink(message?.ToString() ?? "Null");
-		public static void LogWarning(object message) => Sink("Warning: " + message);
-		public static void LogError(object message) => Sink("Error: " + message);
 		public static void LogException(Exception exception) => Sink("Exception: " + exception);
 	}
 
@@ -64,7 +60,6 @@ namespace UnityEngine
 		public int value;
 		public static implicit operator int(LayerMask mask) => mask.value;
 		public static int NameToLayer(string layerName) => Array.IndexOf(layers, layerName);
-		public static string LayerToName(int layer) => layer >= 0 && layer < layers.Length ? layers[layer] : "";
 
 		public static int GetMask(params string[] layerNames)
 		{
@@ -166,7 +161,6 @@ namespace UnityEngine
 		public bool isPlaying { get; private set; }
 		public EmissionModule emission => new(this);
 		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
 
 		public struct EmissionModule
 		{
@@ -179,7 +173,6 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-		public float volume { get; set; } = 1f;
 	}
 
 	/// <summary>
@@ -190,19 +183,8 @@ namespace UnityEngine
 	public class AssetBundle : Object
 	{
 		private readonly Dictionary<string, Object> assets = new();
-		private static readonly List<AssetBundle> loaded = new();
 
-		public static AssetBundle LoadFromMemory(byte[] binary) => Load();
-		public static AssetBundle LoadFromStream(Stream stream) => stream == null ? null : Load();
-		public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? Load() : null;
-		public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => loaded;
-
-		private static AssetBundle Load()
-		{
-			var bundle = new AssetBundle();
-			loaded.Add(bundle);
-			return bundle;
-		}
+		public static AssetBundle LoadFromStream(Stream stream) => stream == null ? null : new AssetBundle();
 
 		public T LoadAsset<T>(string n) where T : Object
 		{
@@ -211,9 +193,6 @@ namespace UnityEngine
 			return asset as T;
 		}
 
-		public Object LoadAsset(string n) => LoadAsset<Object>(n) ?? LoadAsset<GameObject>(n);
 		public T[] LoadAllAssets<T>() where T : Object => assets.Values.OfType<T>().ToArray();
-		public string[] GetAllAssetNames() => assets.Keys.ToArray();
-		public void Unload(bool unloadAllLoadedObjects) => loaded.Remove(this);
 	}
 }

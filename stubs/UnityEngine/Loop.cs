@@ -23,8 +23,6 @@ namespace UnityEngine
 		public WaitForSecondsRealtime(float time) => seconds = time;
 	}
 
-	public class WaitForEndOfFrame : YieldInstruction { }
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
@@ -150,15 +148,7 @@ namespace UnityEngine
 			coroutines.Remove(routine);
 		}
 
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in coroutines) c.finished = true;
-			coroutines.Clear();
-		}
-
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.time + time, repeatRate));
-		public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time, -1f));
-		public void CancelInvoke() => invokes.Clear();
 
 		internal void RunInvokes()
 		{
@@ -166,8 +156,7 @@ namespace UnityEngine
 			{
 				var (method, next, repeat) = invokes[i];
 				if (Time.time < next) continue;
-				if (repeat < 0) invokes.RemoveAt(i--);
-				else invokes[i] = (method, next + Math.Max(repeat, 0.0001f), repeat);
+				invokes[i] = (method, next + Math.Max(repeat, 0.0001f), repeat);
 				SendMessage(method);
 				if (destroyed) return;
 			}
@@ -183,7 +172,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public static class Time
@@ -247,14 +235,6 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour b in MonoBehaviour.Live.ToArray())
 				if (!b.destroyed && b.isActiveAndEnabled) action(b);
-		}
-
-		/// <summary>Destroys every object in the scene and resets the clock, for a fresh world.</summary>
-		public static void Reset()
-		{
-			foreach (GameObject go in GameObject.All.ToArray()) Object.DestroyImmediate(go);
-			MonoBehaviour.Live.Clear();
-			Time.time = 0; Time.unscaledTime = 0; Time.realtimeSinceStartup = 0; Time.frameCount = 0;
 		}
 	}
 }

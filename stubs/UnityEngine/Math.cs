@@ -33,12 +33,10 @@ namespace UnityEngine
 		public static Vector3 forward => new(0, 0, 1);
 		public static Vector3 back => new(0, 0, -1);
 		public static Vector3 right => new(1, 0, 0);
-		public static Vector3 left => new(-1, 0, 0);
 
 		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
 		public float sqrMagnitude => x * x + y * y + z * z;
 		public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
-		public void Normalize() => this = normalized;
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -55,7 +53,6 @@ namespace UnityEngine
 		public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 		public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
 		public static float Angle(Vector3 from, Vector3 to)
 		{
@@ -70,12 +67,6 @@ namespace UnityEngine
 			float angle = Angle(from, to);
 			return Dot(axis, Cross(from, to)) < 0 ? -angle : angle;
 		}
-	}
-
-	public struct Vector2Int
-	{
-		public int x, y;
-		public Vector2Int(int x, int y) { this.x = x; this.y = y; }
 	}
 
 	public struct Quaternion
@@ -103,7 +94,6 @@ namespace UnityEngine
 		public override int GetHashCode() => (x, y, z, w).GetHashCode();
 		public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		public static Quaternion Inverse(Quaternion q) => new(-q.x, -q.y, -q.z, q.w);
-		public static float Angle(Quaternion a, Quaternion b) => (float)Math.Acos(Math.Min(Math.Abs(Dot(a, b)), 1f)) * 2f * Mathf.Rad2Deg;
 
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
 		{
@@ -116,15 +106,6 @@ namespace UnityEngine
 		/// <summary>Z, then X, then Y, as the engine applies Euler angles.</summary>
 		public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 		public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
-		public static Quaternion LookRotation(Vector3 forward)
-		{
-			Vector3 f = forward.normalized;
-			if (f == Vector3.zero) return identity;
-			float yaw = (float)Math.Atan2(f.x, f.z) * Mathf.Rad2Deg;
-			float pitch = -(float)Math.Asin(Mathf.Clamp(f.y, -1f, 1f)) * Mathf.Rad2Deg;
-			return Euler(pitch, yaw, 0);
-		}
 
 		public Vector3 eulerAngles
 		{
@@ -157,8 +138,6 @@ namespace UnityEngine
 		public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public static Color black => new(0, 0, 0, 1);
 		public static Color white => new(1, 1, 1, 1);
-		public static Color red => new(1, 0, 0, 1);
-		public static Color green => new(0, 1, 0, 1);
 		public static Color clear => new(0, 0, 0, 0);
 		public static Color operator *(Color c, float d) => new(c.r * d, c.g * d, c.b * d, c.a * d);
 		public static bool operator ==(Color a, Color b) => a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a;
@@ -194,7 +173,6 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public const float Infinity = float.PositiveInfinity;
 		public static float Sin(float f) => (float)Math.Sin(f);
 		public static float Cos(float f) => (float)Math.Cos(f);
 		public static float Sqrt(float f) => (float)Math.Sqrt(f);
@@ -210,8 +188,6 @@ namespace UnityEngine
 		public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
 		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
 		public static int FloorToInt(float f) => (int)Math.Floor(f);
-		public static float Round(float f) => (float)Math.Round(f);
-		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 
 		public static float SmoothStep(float from, float to, float t)
 		{
@@ -226,6 +202,5 @@ namespace UnityEngine
 		private static readonly System.Random random = new();
 		public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : random.Next(minInclusive, maxExclusive);
 		public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)random.NextDouble() * (maxInclusive - minInclusive);
-		public static float value => (float)random.NextDouble();
 	}
 }

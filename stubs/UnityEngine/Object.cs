@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
 	public enum FindObjectsSortMode { None, InstanceID }
-	public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
 	public class Object
 	{
@@ -18,7 +17,6 @@ namespace UnityEngine
 		internal bool destroyed;
 		private string objectName = "";
 		public virtual string name { get => objectName; set => objectName = value; }
-		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() => instanceId;
 		internal void Renumber() => instanceId = nextId++;
@@ -55,21 +53,17 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, null, null, parent);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, position, rotation, null);
 
-		public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
-
-		public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
+		public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
 		{
 			var found = new List<T>();
 			foreach (GameObject go in GameObject.All.ToArray())
 			{
-				if (go.isAsset || (findObjectsInactive == FindObjectsInactive.Exclude && !go.activeInHierarchy)) continue;
+				if (go.isAsset || !go.activeInHierarchy) continue;
 				if (typeof(GameObject) == typeof(T)) { found.Add(go as T); continue; }
 				found.AddRange(go.components.OfType<T>());
 			}
 			return found.ToArray();
 		}
-
-		public static T FindObjectOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
 
 		/// <summary>
 		/// Copies a game object with its children and components, the way the engine instantiates a
@@ -79,11 +73,7 @@ namespace UnityEngine
 		private static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
 		{
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null)
-			{
-				if (original is ICloneableAsset asset) return asset.CloneAsset();
-				throw new ArgumentException("Instantiate needs a GameObject or a Component");
-			}
+			if (source == null) throw new ArgumentException("Instantiate needs a GameObject or a Component");
 			var map = new Dictionary<Object, Object>();
 			GameObject copy = source.CopyTree(map);
 			copy.name = source.name + "(Clone)";
@@ -105,10 +95,6 @@ namespace UnityEngine
 						field.SetValue(component, mapped);
 		}
 	}
-
-	internal interface ICloneableAsset { Object CloneAsset(); }
-
-	public enum FindObjectsInactive { Exclude, Include }
 
 	public class GameObject : Object
 	{
@@ -181,17 +167,7 @@ namespace UnityEngine
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 		public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-		public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.parent)
-			{
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default;
-		}
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
@@ -282,10 +258,8 @@ namespace UnityEngine
 		public T GetComponent<T>() => owner.GetComponent<T>();
 		public Component GetComponent(Type type) => owner.GetComponent(type);
 		public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
-		public T[] GetComponents<T>() => owner.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
 	}
 
 	public class Behaviour : Component

@@ -158,7 +158,6 @@ namespace UnityEngine
 		}
 
 		public void Apply() => updateCount++;
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) => Apply();
 		public Color32[] GetPixels32() => (Color32[])pixels.Clone();
 
 		public void SetPixels32(Color32[] colors)
@@ -195,7 +194,6 @@ namespace UnityEngine
 			if (temp != null && !pool.Contains(temp)) pool.Add(temp);
 		}
 
-		public void Release() { }
 		internal void Paint(Func<int, int, Color32> paint)
 		{
 			for (int y = 0; y < height; y++)
@@ -217,7 +215,6 @@ namespace UnityEngine
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
 		public float depth { get; set; }
-		public Color backgroundColor { get; set; }
 
 		/// <summary>The first enabled camera tagged MainCamera.</summary>
 		public static Camera main => All.FirstOrDefault(c => c && c.isActiveAndEnabled && c.gameObject.tag == "MainCamera" && !c.gameObject.isAsset);
@@ -236,7 +233,6 @@ namespace UnityEngine
 			nearClipPlane = other.nearClipPlane;
 			farClipPlane = other.farClipPlane;
 			depth = other.depth;
-			backgroundColor = other.backgroundColor;
 			targetTexture = other.targetTexture;
 			transform.position = other.transform.position;
 			transform.rotation = other.transform.rotation;

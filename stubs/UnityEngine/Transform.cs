@@ -15,7 +15,6 @@ namespace UnityEngine
 		public Vector3 localScale { get; set; } = Vector3.one;
 
 		public Transform parent { get => parentTransform; set => SetParent(value, true); }
-		public Transform root => parentTransform == null ? this : parentTransform.root;
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
@@ -33,7 +32,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 right => rotation * Vector3.right;
 		public Vector3 up => rotation * Vector3.up;
@@ -54,23 +52,12 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-		{
-			this.position = position;
-			this.rotation = rotation;
-		}
-
 		public Transform Find(string n)
 		{
 			foreach (Transform child in children)
 				if (child.name == n) return child;
 			return null;
 		}
-
-		public Vector3 TransformPoint(Vector3 point) => position + rotation * point;
-		public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-		public Vector3 InverseTransformPoint(Vector3 point) => Quaternion.Inverse(rotation) * (point - position);
-		public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
 
 		/// <summary>Moves this transform's place in the hierarchy over to another one.</summary>
 		internal void ReplaceWith(Transform other)
@@ -92,8 +79,5 @@ namespace UnityEngine
 		public Vector2 anchorMax { get; set; }
 		public Vector2 offsetMin { get; set; }
 		public Vector2 offsetMax { get; set; }
-		public Vector2 sizeDelta { get; set; }
-		public Vector2 anchoredPosition { get; set; }
-		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 	}
 }

@@ -30,22 +30,13 @@ namespace UnityEngine.UI
 	public class Graphic : MonoBehaviour
 	{
 		public Color color { get; set; } = Color.white;
-		public RectTransform rectTransform => transform as RectTransform;
 	}
 
-	public class Image : Graphic
-	{
-		public Sprite sprite { get; set; }
-	}
+	public class Image : Graphic { }
 
 	public class RawImage : Graphic
 	{
 		public Texture texture { get; set; }
-	}
-
-	public class Text : Graphic
-	{
-		public string text { get; set; } = "";
 	}
 }
 

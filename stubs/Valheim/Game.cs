@@ -62,7 +62,6 @@ public class Character : MonoBehaviour
 {
 	private static readonly List<Character> s_characters = new();
 	public ZNetView m_nview;
-	public string m_name = "";
 	public bool m_tamed;
 
 	protected virtual void Awake()
@@ -75,7 +74,6 @@ public class Character : MonoBehaviour
 
 	public static List<Character> GetAllCharacters() => s_characters;
 	public bool IsTamed() => m_tamed;
-	public bool IsPlayer() => this is Player;
 }
 
 public class Humanoid : Character
@@ -206,7 +204,6 @@ public class Tameable : MonoBehaviour
 {
 	public Character m_character;
 	private void Awake() => m_character = GetComponent<Character>();
-	public void Tame() => m_character.m_tamed = true;
 }
 
 public class MonsterAI : MonoBehaviour
@@ -225,13 +222,8 @@ public class ItemDrop : MonoBehaviour
 		public int m_stack = 1;
 		public GameObject m_dropPrefab;
 		public SharedData m_shared = new();
-		public Vector2i m_gridPos;
 
-		public ItemData Clone()
-		{
-			var copy = (ItemData)MemberwiseClone();
-			return copy;
-		}
+		public ItemData Clone() => (ItemData)MemberwiseClone();
 
 		public class SharedData
 		{
@@ -277,7 +269,6 @@ public class Inventory
 		{
 			ItemDrop.ItemData copy = item.Clone();
 			copy.m_stack = Math.Min(left, Math.Max(1, item.m_shared.m_maxStackSize));
-			copy.m_gridPos = FreeSlot();
 			m_inventory.Add(copy);
 			left -= copy.m_stack;
 		}
@@ -285,14 +276,6 @@ public class Inventory
 		item.m_stack = left;
 		if (added) Changed();
 		return left == 0;
-	}
-
-	private Vector2i FreeSlot()
-	{
-		for (int y = 0; y < m_height; y++)
-		for (int x = 0; x < m_width; x++)
-			if (!m_inventory.Any(i => i.m_gridPos.x == x && i.m_gridPos.y == y)) return new Vector2i(x, y);
-		return new Vector2i(-1, -1);
 	}
 
 	public bool RemoveItem(ItemDrop.ItemData item)

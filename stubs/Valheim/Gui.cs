@@ -81,14 +81,12 @@ public class TextInput : MonoBehaviour
 	public static TextInput instance;
 	public bool m_visible;
 	public TextReceiver m_queuedSign;
-	public string m_topic = "";
 	private void Awake() => instance = this;
 	public static bool IsVisible() => instance && instance.m_visible;
 
 	public void RequestText(TextReceiver sign, string topic, int charLimit)
 	{
 		m_queuedSign = sign;
-		m_topic = topic;
 		m_visible = true;
 	}
 }

@@ -66,7 +66,6 @@ public struct ZDOID : IEquatable<ZDOID>
 public static class ZDOVars
 {
 	public static readonly int s_tag = "tag".GetStableHashCode();
-	public static readonly int s_items = "items".GetStableHashCode();
 }
 
 public static class ZDOExtraData
@@ -93,21 +92,14 @@ public class ZDO
 	public Quaternion GetRotation() => Quaternion.Euler(m_rotation);
 	public void SetRotation(Quaternion rot) => m_rotation = rot.eulerAngles;
 	public int GetPrefab() => m_prefab;
-	public void SetPrefab(int prefab) => m_prefab = prefab;
-	public long GetOwner() => owner;
 	public void SetOwner(long uid) => owner = uid;
-	public bool IsOwner() => owner == ZDOMan.GetSessionID();
 
 	public void Set(string name, int value) => values[name.GetStableHashCode()] = value;
-	public void Set(string name, float value) => values[name.GetStableHashCode()] = value;
-	public void Set(string name, bool value) => values[name.GetStableHashCode()] = value;
 	public void Set(string name, string value) => values[name.GetStableHashCode()] = value;
 	public void Set(int hash, int value) => values[hash] = value;
 	public void Set(int hash, string value) => values[hash] = value;
 	public int GetInt(string name, int defaultValue = 0) => GetInt(name.GetStableHashCode(), defaultValue);
 	public int GetInt(int hash, int defaultValue = 0) => values.TryGetValue(hash, out object v) && v is int i ? i : defaultValue;
-	public float GetFloat(string name, float defaultValue = 0f) => values.TryGetValue(name.GetStableHashCode(), out object v) && v is float f ? f : defaultValue;
-	public bool GetBool(string name, bool defaultValue = false) => values.TryGetValue(name.GetStableHashCode(), out object v) && v is bool b ? b : defaultValue;
 	public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);
 	public string GetString(int hash, string defaultValue = "") => values.TryGetValue(hash, out object v) && v is string s ? s : defaultValue;
 
@@ -127,10 +119,6 @@ public class ZDOMan
 	private static long sessionId = 1;
 	private readonly Dictionary<ZDOID, ZDO> objects = new();
 	private static uint nextId = 1;
-	/// <summary>ZDOs asked for with RequestZDO, in order.</summary>
-	public readonly List<ZDOID> m_requested = new();
-	/// <summary>ZDOs pushed to peers with ForceSendZDO, in order.</summary>
-	public readonly List<ZDOID> m_forceSent = new();
 
 	public ZDOMan(long sessionID)
 	{
@@ -149,14 +137,9 @@ public class ZDOMan
 	}
 
 	public ZDO GetZDO(ZDOID id) => id.IsNone() ? null : objects.TryGetValue(id, out ZDO zdo) ? zdo : null;
-	public void RequestZDO(ZDOID id) => m_requested.Add(id);
-	public void ForceSendZDO(ZDOID id) => m_forceSent.Add(id);
-
-	public void DestroyZDO(ZDO zdo)
-	{
-		zdo.valid = false;
-		objects.Remove(zdo.m_uid);
-	}
+	/// <summary>In one process every ZDO is here already: there is nothing to ask for or push.</summary>
+	public void RequestZDO(ZDOID id) { }
+	public void ForceSendZDO(ZDOID id) { }
 
 	/// <summary>Every ZDO whose prefab is a portal (has a TeleportWorld), in creation order.</summary>
 	public List<ZDO> GetPortals() => objects.Values
@@ -191,7 +174,6 @@ public class ZRoutedRpc
 		instance = this;
 	}
 
-	public void Register<T>(string name, Action<long, T> f) => Add(name, (s, p) => f(s, (T)p[0]));
 	public void Register<T, U>(string name, Action<long, T, U> f) => Add(name, (s, p) => f(s, (T)p[0], (U)p[1]));
 
 	private void Add(string name, Action<long, object[]> handler)
@@ -237,26 +219,20 @@ public class ZNetView : MonoBehaviour
 
 	public ZDO GetZDO() => m_zdo;
 	public bool IsValid() => m_zdo != null && m_zdo.IsValid();
-	public bool IsOwner() => IsValid() && m_zdo.IsOwner();
 
-	public void Register(string name, Action<long> f) => rpcs[name] = (s, p) => f(s);
 	public void Register<T>(string name, Action<long, T> f) => rpcs[name] = (s, p) => f(s, (T)p[0]);
-	public void Register<T, U>(string name, Action<long, T, U> f) => rpcs[name] = (s, p) => f(s, (T)p[0], (U)p[1]);
 
 	/// <summary>Calls the handler registered on this object; in one process every target, Everybody too, is here.</summary>
 	public void InvokeRPC(long targetID, string method, params object[] parameters)
 	{
 		if (rpcs.TryGetValue(method, out var handler)) handler(ZDOMan.GetSessionID(), parameters);
 	}
-
-	public void InvokeRPC(string method, params object[] parameters) => InvokeRPC(Everybody, method, parameters);
 }
 
 public class ZNetScene : MonoBehaviour
 {
 	public static ZNetScene instance;
 	public List<GameObject> m_prefabs = new();
-	public List<GameObject> m_nonNetViewPrefabs = new();
 	public readonly Dictionary<int, GameObject> m_namedPrefabs = new();
 	public readonly Dictionary<ZDO, ZNetView> m_instances = new();
 	public readonly List<ZDO> m_tempCurrentObjects = new();
@@ -267,7 +243,7 @@ public class ZNetScene : MonoBehaviour
 	public void Awake()
 	{
 		instance = this;
-		foreach (GameObject prefab in m_prefabs.Concat(m_nonNetViewPrefabs)) m_namedPrefabs[prefab.name.GetStableHashCode()] = prefab;
+		foreach (GameObject prefab in m_prefabs) m_namedPrefabs[prefab.name.GetStableHashCode()] = prefab;
 	}
 
 	/// <summary>Finds the objects that should exist around the local player.</summary>
@@ -283,7 +259,6 @@ public class ZNetScene : MonoBehaviour
 	public GameObject GetPrefab(string name) => GetPrefab(name.GetStableHashCode());
 	public GameObject GetPrefab(int hash) => m_namedPrefabs.TryGetValue(hash, out GameObject prefab) ? prefab : null;
 	public ZNetView FindInstance(ZDO zdo) => zdo != null && m_instances.TryGetValue(zdo, out ZNetView view) && view ? view : null;
-	public bool IsAreaReady(Vector3 point) => ZoneSystem.instance == null || ZoneSystem.instance.IsZoneLoaded(ZoneSystem.GetZone(point));
 }
 
 public class World
@@ -309,7 +284,6 @@ public class ZNet : MonoBehaviour
 	}
 
 	public bool IsServer() => m_isServer;
-	public long GetUID() => m_sessionId;
 }
 
 /// <summary>Zones are 64 m squares; the zones around the local player, and those asked for, are loaded.</summary>
