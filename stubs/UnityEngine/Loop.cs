@@ -90,8 +90,8 @@ namespace UnityEngine
 	{
 		internal static readonly List<MonoBehaviour> Live = new();
 		private static readonly Dictionary<(Type, string), MethodInfo> messages = new();
-		internal List<Coroutine> coroutines = new();
-		private List<(string method, float next, float repeat)> invokes = new();
+		internal readonly List<Coroutine> coroutines = new();
+		private readonly List<(string method, float next, float repeat)> invokes = new();
 		private bool awoken;
 
 		internal override void Wake()
@@ -100,13 +100,6 @@ namespace UnityEngine
 			awoken = true;
 			Live.Add(this);
 			SendMessage("Awake");
-		}
-
-		internal override void OnCopied()
-		{
-			awoken = false;
-			coroutines = new();
-			invokes = new();
 		}
 
 		internal override void Dispose()

@@ -205,7 +205,7 @@ namespace UnityEngine
 			foreach (Component c in components)
 			{
 				if (c is Transform) continue;
-				var clone = c.ShallowCopy();
+				var clone = c.Copy();
 				clone.Attach(copy);
 				copy.components.Add(clone);
 				map[c] = clone;
@@ -244,15 +244,32 @@ namespace UnityEngine
 		internal virtual void Attach(GameObject go) => owner = go;
 		internal virtual void Wake() { }
 		internal virtual void Dispose() => destroyed = true;
-		internal Component ShallowCopy()
+		/// <summary>
+		/// Copies the component as the engine's instantiation does. A script keeps what its prefab
+		/// sets in public fields and properties; its other state (handlers, coroutines, timers) starts
+		/// fresh, as the engine doesn't carry it over. The engine's own components keep all their state.
+		/// </summary>
+		internal Component Copy()
 		{
-			var copy = (Component)MemberwiseClone();
-			copy.Renumber();
-			copy.OnCopied();
-			return copy;
+			if (!(this is MonoBehaviour))
+			{
+				var copy = (Component)MemberwiseClone();
+				copy.Renumber();
+				return copy;
+			}
+			var script = (MonoBehaviour)Activator.CreateInstance(GetType(), true);
+			const BindingFlags declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly;
+			for (Type t = GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			{
+				foreach (FieldInfo field in t.GetFields(declared))
+					if (!field.IsInitOnly) field.SetValue(script, field.GetValue(this));
+				foreach (PropertyInfo property in t.GetProperties(declared))
+					if (property.GetSetMethod() != null && property.GetGetMethod() != null && property.GetIndexParameters().Length == 0)
+						property.SetValue(script, property.GetValue(this));
+			}
+			script.enabled = ((Behaviour)this).enabled;
+			return script;
 		}
-
-		internal virtual void OnCopied() { }
 
 		public override string name { get => owner?.name ?? ""; set { if (owner != null) owner.name = value; } }
 		public T GetComponent<T>() => owner.GetComponent<T>();

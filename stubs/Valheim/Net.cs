@@ -198,13 +198,11 @@ public class ZNetView : MonoBehaviour
 	/// <summary>Set while the game builds objects that must not join the network, such as placement ghosts.</summary>
 	public static bool m_forceDisableInit;
 	public ZDO m_zdo;
-	private Dictionary<string, Action<long, object[]>> rpcs = new();
+	private readonly Dictionary<string, Action<long, object[]>> rpcs = new();
 
 	/// <summary>Makes the object's ZDO, with the prefab's name hash, its position and rotation, and enters it in the scene.</summary>
 	private void Awake()
 	{
-		// Each instance has its own RPC handlers; the engine doesn't copy the prefab's table into a copy.
-		rpcs = new();
 		if (m_forceDisableInit || ZDOMan.instance == null) return;
 		string prefabName = gameObject.name.Replace("(Clone)", "").Trim();
 		m_zdo = ZDOMan.instance.CreateNewZDO(transform.position, prefabName.GetStableHashCode());
