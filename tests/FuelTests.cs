@@ -10,22 +10,13 @@ namespace PortalPlane.Tests;
 public class FuelTests
 {
 	/// <summary>Runs the body with pp_plane_fire set to burn Coal (rate 1, every 60 s, 10 held), then puts the settings back.</summary>
-	private static void WithFuel(Action<GameWorld> body)
-	{
-		Host.Start();
-		PortalConfig c = Portal.GetPortalConfig("pp_plane_fire");
-		var saved = (c.RequiresFuel, c.FuelItem, c.FuelConsumptionRate, c.FuelConsumptionInterval, c.FuelCapacity);
-		(c.RequiresFuel, c.FuelItem, c.FuelConsumptionRate, c.FuelConsumptionInterval, c.FuelCapacity) = (true, "Coal", 1f, 60f, 10);
-		try
+	private static void WithFuel(Action<GameWorld> body) => Host.WithPortalConfig("pp_plane_fire",
+		c => (c.RequiresFuel, c.FuelItem, c.FuelConsumptionRate, c.FuelConsumptionInterval, c.FuelCapacity) = (true, "Coal", 1f, 60f, 10),
+		() =>
 		{
 			using var world = new GameWorld();
 			body(world);
-		}
-		finally
-		{
-			(c.RequiresFuel, c.FuelItem, c.FuelConsumptionRate, c.FuelConsumptionInterval, c.FuelCapacity) = saved;
-		}
-	}
+		});
 
 	private static Inventory Fuel(TeleportWorld portal) => portal.GetComponent<Container>().GetInventory();
 

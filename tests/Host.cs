@@ -71,4 +71,22 @@ public static class Host
 			Until(() => !loaded());
 		}
 	}
+
+	/// <summary>Runs the test with the portal type's settings changed in memory, then puts every setting back.</summary>
+	public static void WithPortalConfig(string name, Action<YAML.PortalConfig> change, Action test)
+	{
+		Start();
+		YAML.PortalConfig config = YAML.Portal.GetPortalConfig(name);
+		System.Reflection.PropertyInfo[] properties = typeof(YAML.PortalConfig).GetProperties();
+		object[] saved = properties.Select(p => p.GetValue(config)).ToArray();
+		try
+		{
+			change(config);
+			test();
+		}
+		finally
+		{
+			for (int i = 0; i < properties.Length; i++) properties[i].SetValue(config, saved[i]);
+		}
+	}
 }

@@ -23,23 +23,15 @@ public class LoadingTests
 	/// <summary>Runs the test with pp_plane_vertical's loading screen set (min duration 3), two planes linked and no Media folder; restores the settings.</summary>
 	private static void WithLoading(string mode, Action<GameWorld, TeleportWorld, TeleportWorld> test)
 	{
-		Host.Start();
-		PortalConfig config = Portal.GetPortalConfig("pp_plane_vertical");
-		var saved = (config.LoadingScreenMode, config.LoadingScreenMinDuration);
 		if (Directory.Exists(Media)) Directory.Delete(Media, true);
-		try
+		Host.WithPortalConfig("pp_plane_vertical", c => (c.LoadingScreenMode, c.LoadingScreenMinDuration) = (mode, 3f), () =>
 		{
-			(config.LoadingScreenMode, config.LoadingScreenMinDuration) = (mode, 3f);
 			using var world = new GameWorld();
 			TeleportWorld a = world.Place("pp_plane_vertical", new Vector3(0, 0, 500), 0f, "loading");
 			TeleportWorld b = world.Place("pp_plane_vertical", new Vector3(0, 0, 520), 180f, "loading");
 			Assert.True(Loop.RunUntil(() => GameWorld.Linked(a, b), 10f));
 			test(world, a, b);
-		}
-		finally
-		{
-			(config.LoadingScreenMode, config.LoadingScreenMinDuration) = saved;
-		}
+		});
 	}
 
 	private static void Use(GameWorld world, TeleportWorld portal)

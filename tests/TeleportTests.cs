@@ -11,25 +11,15 @@ namespace PortalPlane.Tests;
 /// <summary>The item and tame rules of a teleport (Teleport_Prefix, Patches/WhiteBlackList.cs), on pp_plane_vertical.</summary>
 public class TeleportTests
 {
-	private static void WithSettings(Action<PortalConfig> set, Action<GameWorld, TeleportWorld, TeleportWorld> body)
-	{
-		Host.Start();
-		PortalConfig c = Portal.GetPortalConfig("pp_plane_vertical");
-		var saved = (c.ItemWhitelist, c.ItemBlacklist, c.AllowTames, c.TameTransportRadius, c.TameFuelCostItem, c.TameFuelCostAmount);
-		try
+	private static void WithSettings(Action<PortalConfig> set, Action<GameWorld, TeleportWorld, TeleportWorld> body) =>
+		Host.WithPortalConfig("pp_plane_vertical", set, () =>
 		{
-			set(c);
 			using var world = new GameWorld();
 			TeleportWorld a = world.Place("pp_plane_vertical", Vector3.zero, 0f, "rules");
 			TeleportWorld b = world.Place("pp_plane_vertical", new Vector3(10, 0, 30), 90f, "rules");
 			Assert.True(Loop.RunUntil(() => GameWorld.Linked(a, b), 6f));
 			body(world, a, b);
-		}
-		finally
-		{
-			(c.ItemWhitelist, c.ItemBlacklist, c.AllowTames, c.TameTransportRadius, c.TameFuelCostItem, c.TameFuelCostAmount) = saved;
-		}
-	}
+		});
 
 	private static string Refusal(GameWorld world, TeleportWorld portal)
 	{

@@ -53,23 +53,7 @@ public class ViewTests
 	}
 
 	/// <summary>Runs the test with the special plane's settings changed, restoring them after.</summary>
-	private static void WithSpecial(Action<PortalConfig> change, Action test)
-	{
-		Host.Start();
-		PortalConfig config = Portal.GetPortalConfig("pp_plane_special");
-		var saved = (config.ImagePortalResolution, config.ImagePortalMaxAngle, config.ImagePortalAngleStep, config.ImagePortalUpdateInterval,
-			config.EnableImagePortal, config.EnableLivePortal, config.LivePortalResolution);
-		try
-		{
-			change(config);
-			test();
-		}
-		finally
-		{
-			(config.ImagePortalResolution, config.ImagePortalMaxAngle, config.ImagePortalAngleStep, config.ImagePortalUpdateInterval,
-				config.EnableImagePortal, config.EnableLivePortal, config.LivePortalResolution) = saved;
-		}
-	}
+	private static void WithSpecial(Action<PortalConfig> change, Action test) => Host.WithPortalConfig("pp_plane_special", change, test);
 
 	private static int Warnings()
 	{
