@@ -13,16 +13,6 @@ public class ConfigTests
 	internal static readonly string PortalsYml = Path.Combine(Host.ConfigFolder, "Portals.yml");
 	internal static readonly string PiecesYml = Path.Combine(Host.ConfigFolder, "Pieces.yml");
 
-	/// <summary>The file's text with the first "key:" line of that top-level block set to the value.</summary>
-	internal static string Set(string yaml, string block, string key, string value)
-	{
-		string[] lines = yaml.Split('\n');
-		int start = Array.IndexOf(lines, block + ":");
-		int line = Enumerable.Range(start, lines.Length - start).First(i => lines[i].StartsWith("  " + key + ":"));
-		lines[line] = $"  {key}: {value}";
-		return string.Join("\n", lines);
-	}
-
 	private static string Block(string yaml, string block) =>
 		string.Join("\n", yaml.Split('\n').SkipWhile(l => l != block + ":").Skip(1).TakeWhile(l => !l.EndsWith(":") || l.StartsWith(" ")));
 
@@ -56,7 +46,7 @@ public class ConfigTests
 		TeleportWorld fire = world.Place("pp_plane_fire", Vector3.zero, 0f, "config");
 		try
 		{
-			File.WriteAllText(PortalsYml, Set(Set(original, "pp_plane_fire", "activation_range", "8"), "portal_wood", "sfx_feedback_enabled", "true"));
+			File.WriteAllText(PortalsYml, Host.Set(Host.Set(original, "pp_plane_fire", "activation_range", "8"), "portal_wood", "sfx_feedback_enabled", "true"));
 			Assert.True(Host.Until(() => fire.m_activationRange == 8f));
 			Assert.True(YAML.Portal.GetPortalConfig("portal_wood").SFXFeedbackEnabled);
 		}
@@ -108,7 +98,7 @@ public class ConfigTests
 		Host.Start();
 		string original = File.ReadAllText(PortalsYml);
 		int line = Array.IndexOf(original.Split('\n'), "pp_plane_fire:") + 3;
-		string broken = Set(original, "pp_plane_fire", "activation_range", "8: 9");
+		string broken = Host.Set(original, "pp_plane_fire", "activation_range", "8: 9");
 		int logged = BepInEx.Logging.Logger.Lines.Count;
 		try
 		{

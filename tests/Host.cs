@@ -46,22 +46,26 @@ public static class Host
 		return true;
 	}
 
+	/// <summary>The file's text with the first "key:" line of that top-level block set to the value.</summary>
+	public static string Set(string yaml, string block, string key, string value)
+	{
+		string[] lines = yaml.Split('\n');
+		int start = Array.IndexOf(lines, block + ":");
+		int line = Enumerable.Range(start, lines.Length - start).First(i => lines[i].StartsWith("  " + key + ":"));
+		lines[line] = $"  {key}: {value}";
+		return string.Join("\n", lines);
+	}
+
 	/// <summary>Saves Portals.yml with the settings in the entry, waits until they are loaded, runs the test, saves the file back.</summary>
 	public static void WithPortalSettings(string entry, Func<bool> loaded, string[] settings, Action test)
 	{
 		Start();
 		string file = Path.Combine(ConfigFolder, "Portals.yml");
 		string original = File.ReadAllText(file);
-		string[] lines = original.Split('\n');
-		int start = Array.IndexOf(lines, entry + ":");
-		foreach (string setting in settings)
-		{
-			string key = setting.Split(':')[0] + ":";
-			lines[Enumerable.Range(start, lines.Length - start).First(i => lines[i].TrimStart().StartsWith(key))] = "  " + setting;
-		}
+		string edited = settings.Select(s => s.Split(new[] { ':' }, 2)).Aggregate(original, (yaml, s) => Set(yaml, entry, s[0], s[1].Trim()));
 		try
 		{
-			File.WriteAllText(file, string.Join("\n", lines));
+			File.WriteAllText(file, edited);
 			Assert.True(Until(loaded));
 			test();
 		}

@@ -36,11 +36,7 @@ public class StartTests
 		string original = File.ReadAllText(path);
 		try
 		{
-			string[] lines = original.Split('\n');
-			int start = System.Array.IndexOf(lines, "pp_plane_pearl:");
-			int line = Enumerable.Range(start, lines.Length - start).First(i => lines[i].TrimStart().StartsWith("exit_distance:"));
-			lines[line] = "  exit_distance: 3.5";
-			File.WriteAllText(path, string.Join("\n", lines));
+			File.WriteAllText(path, Host.Set(original, "pp_plane_pearl", "exit_distance", "3.5"));
 			Assert.True(Host.Until(() => YAML.Portal.GetPortalConfig("pp_plane_pearl").ExitDistance == 3.5f));
 		}
 		finally

@@ -43,7 +43,7 @@ public class SyncTests
 			sent7 |= id == "PortalConfigYaml" && In.Deserialize<Dictionary<string, PortalConfig>>((string)value)["pp_plane_fire"].ActivationRange == 7f);
 		try
 		{
-			File.WriteAllText(PortalsYml, Set(original, "pp_plane_fire", "activation_range", "7"));
+			File.WriteAllText(PortalsYml, Host.Set(original, "pp_plane_fire", "activation_range", "7"));
 			Assert.True(Host.Until(() => sent7));
 		}
 		finally
@@ -93,7 +93,7 @@ public class SyncTests
 			Assert.Equal(0f, FireRange());
 			Assert.Equal(original, File.ReadAllText(PortalsYml));
 
-			File.WriteAllText(PortalsYml, Set(original, "pp_plane_fire", "activation_range", "9"));
+			File.WriteAllText(PortalsYml, Host.Set(original, "pp_plane_fire", "activation_range", "9"));
 			Assert.False(Host.Until(() => FireRange() == 9f, 1));
 		}
 		finally
