@@ -24,7 +24,7 @@ public class PortalPlanePlugin : BaseUnityPlugin
 	{
 		context = this;
 		PortalPlane.Registration.Config.RegisterAll(Config, ModGUID);
-		// Both settings files are loaded before any portal or piece registers.
+		// Both settings files get the ConfigSync before any portal or piece registers.
 		PortalPlane.YAML.Portal.Initialize(ConfigSync);
 		PortalPlane.YAML.Piece.Initialize(ConfigSync);
 		PortalPlane.Core.Cache.Initialize();

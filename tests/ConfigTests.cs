@@ -119,6 +119,26 @@ public class ConfigTests
 	}
 
 	[Fact]
+	public void AnEntryOnDiskBeforeTheStartKeepsItsValuesAndGainsTheRegisteredDefaults()
+	{
+		Host.Start();
+		string chaos = Block(File.ReadAllText(PiecesYml), "pp_plane_chaos_perm"), artic = Block(File.ReadAllText(PortalsYml), "pp_plane_artic_frame");
+		Assert.Contains("  name: Chaos Gate ", chaos);
+		Assert.Contains("  category: Custom ", chaos);
+		Assert.Contains("  custom_category: Portals ", chaos);
+		Assert.Contains("  exit_distance: 3 ", artic);
+		Assert.Contains("  reconnect_interval: 5 ", artic);
+
+		using var world = new GameWorld();
+		world.Place("pp_plane_chaos_perm", new Vector3(600, 0, 0), 0f, "");
+		world.Game.RequestRespawn(0f);
+		Piece placed = world.Place("pp_plane_chaos_perm", new Vector3(600, 0, 10), 0f, "").GetComponent<Piece>();
+		Assert.Equal(("Chaos Gate", PieceManager.PiecePrefabManager.GetCategory("Portals")), (placed.m_name, placed.m_category));
+		Assert.True(Registration.Piece.PlaneChaosPerm.SpecialProperties.AdminOnly);
+		Assert.Equal(new[] { "Cultivator" }, Registration.Piece.PlaneChaosPerm.Tool.Tools);
+	}
+
+	[Fact]
 	public void TheFirstSpawnAppliesPiecesYmlAndLaterSpawnsDoNot()
 	{
 		Host.Start();

@@ -24,6 +24,10 @@ public static class Host
 		{
 			Directory.CreateDirectory(Folder);
 			Directory.SetCurrentDirectory(Folder);
+			// Each file holds one entry from before the first start, with only some of its fields.
+			Directory.CreateDirectory(ConfigFolder);
+			File.WriteAllText(Path.Combine(ConfigFolder, "Portals.yml"), "pp_plane_artic_frame:\n  exit_distance: 3\n");
+			File.WriteAllText(Path.Combine(ConfigFolder, "Pieces.yml"), "pp_plane_chaos_perm:\n  name: Chaos Gate\n  admin_only: true\n  tools: Cultivator\n  required_items:\n    Stone: 2\n");
 			plugin = GameWorld.StartPlugin();
 		}
 		// A file written by an earlier test is reloaded by the plug-in's file watch shortly after:

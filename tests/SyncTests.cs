@@ -82,6 +82,44 @@ public class SyncTests
 	}
 
 	[Fact]
+	public void AClientThatJoinsGetsTheFilesTheServerStartedWith()
+	{
+		Host.Start();
+		string portals = File.ReadAllText(PortalsYml), pieces = File.ReadAllText(PiecesYml);
+		var sent = new Dictionary<string, object>();
+		using (var server = new GameWorld())
+		{
+			ZRoutedRpc.instance.Register<string, object>(Rpc, (sender, id, value) => sent[id] = value);
+			server.Net.RPC_PeerInfo(2);
+		}
+		Assert.Equal(3f, In.Deserialize<Dictionary<string, PortalConfig>>((string)sent["PortalConfigYaml"])["pp_plane_artic_frame"].ExitDistance);
+		Assert.Equal("Chaos Gate", In.Deserialize<Dictionary<string, PieceConfig>>((string)sent["PieceConfigYaml"])["pp_plane_chaos_perm"].Name);
+
+		using var world = new GameWorld(server: false);
+		TeleportWorld artic = world.Place("pp_plane_artic_frame", Vector3.zero, 0f, "join");
+		GameObject chaos = world.Place("pp_plane_chaos_perm", new Vector3(0, 0, 10), 0f, "join").gameObject;
+		try
+		{
+			// The client's own settings differ until the server's arrive.
+			ZRoutedRpc.instance.Deliver(1, Rpc, "PortalConfigYaml", Value<PortalConfig>(portals, "pp_plane_artic_frame", c => c.ExitDistance = 9f));
+			ZRoutedRpc.instance.Deliver(1, Rpc, "PieceConfigYaml", Value<PieceConfig>(pieces, "pp_plane_chaos_perm", c => c.Name = "Other"));
+			Assert.Equal(9f, artic.m_exitDistance);
+			foreach (var (id, value) in sent) ZRoutedRpc.instance.Deliver(1, Rpc, id, value);
+			Assert.Equal(3f, artic.m_exitDistance);
+			Assert.Matches(@"^  exit_distance: 3 ", Line(File.ReadAllText(PortalsYml), "pp_plane_artic_frame", "exit_distance"));
+			Assert.Equal("Chaos Gate", world.Scene.GetPrefab("pp_plane_chaos_perm").GetComponent<Piece>().m_name);
+			Assert.Matches(@"^  name: Chaos Gate ", Line(File.ReadAllText(PiecesYml), "pp_plane_chaos_perm", "name"));
+		}
+		finally
+		{
+			ZRoutedRpc.instance.Deliver(1, Rpc, "PortalConfigYaml", Value<PortalConfig>(portals, "pp_plane_artic_frame", c => { }));
+			ZRoutedRpc.instance.Deliver(1, Rpc, "PieceConfigYaml", Value<PieceConfig>(pieces, "pp_plane_chaos_perm", c => { }));
+			File.WriteAllText(PortalsYml, portals);
+			File.WriteAllText(PiecesYml, pieces);
+		}
+	}
+
+	[Fact]
 	public void OnAClientAnEmptyValueAndItsOwnSaveChangeNothing()
 	{
 		Host.Start();

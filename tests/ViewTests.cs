@@ -143,6 +143,12 @@ public class ViewTests
 		Loop.Run(0.5f);
 		Assert.Equal(frames, texture.updateCount);
 		Assert.DoesNotContain(b.m_nview.GetZDO(), world.Scene.m_tempCurrentObjects);
+
+		Stand(world, a, 4f, 0f);
+		Loop.Run(1.1f);
+		frames = texture.updateCount;
+		for (int i = 0; i < 20; i++) Loop.Step();
+		Assert.Equal(frames + 20, texture.updateCount);
 	});
 
 	[Fact]

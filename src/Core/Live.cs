@@ -59,9 +59,10 @@ public class Live : MonoBehaviour
         if (distance > maxLiveDistance)
         {
             // Clearing the target stops the per-frame Render in Renderer.Update while the player
-            // is out of range. The last link is kept, so coming back in range does not rebind the
-            // camera.
+            // is out of range. The last link is cleared too, so coming back in range rebinds the
+            // camera and the per-frame Render starts again.
             targetCamera = null;
+            lastLiveConnectionZDOID = ZDOID.None;
             return;
         }
 

@@ -42,7 +42,6 @@ public static class Piece
   public static void Initialize(ConfigSync configSync)
   {
     _configSync = configSync;
-    LoadConfig();
   }
 
   public static void RegisterPiece(BuildPiece piece, PieceConfig config)

@@ -69,11 +69,9 @@ namespace PortalPlane.YAML
         /// </summary>
         public static void Initialize(ConfigSync configSync)
         {
-            // The file is loaded before any portal registers. Any prefab name already in the file
-            // is then present, so RegisterPortal skips it, and the file's entry stands in place of
-            // the registered default.
+            // The file is read in FinalizeAndSave, once every portal has registered, so the
+            // registered default of each name reaches the merge there.
             _configSync = configSync;
-            LoadConfig();
         }
         
         /// <summary>

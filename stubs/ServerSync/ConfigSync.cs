@@ -1,8 +1,8 @@
 // Stand-in for the library ServerSync, which plug-ins carry inside themselves (the rest of it is
 // src/ServerSync/ServerSync.cs): ConfigSync and CustomSyncedValueBase. The server, or a game with
 // no network, is the source of truth: a value set there raises ValueChanged and goes to the
-// clients through the game's routed RPCs; on a client, a value that arrives is taken and raises
-// ValueChanged.
+// clients through the game's routed RPCs, as every value does to a client that joins; on a
+// client, a value that arrives is taken and raises ValueChanged.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,10 +34,10 @@ namespace ServerSync
 
 		public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> configEntry) => new(configEntry);
 
-		internal void Send(CustomSyncedValueBase value)
+		internal void Send(CustomSyncedValueBase value, long target = ZRoutedRpc.Everybody)
 		{
 			if (ZNet.instance == null || !ZNet.instance.IsServer()) return;
-			ZRoutedRpc.instance?.InvokeRoutedRPC(ZRoutedRpc.Everybody, RpcName, value.Identifier, value.BoxedValue);
+			ZRoutedRpc.instance?.InvokeRoutedRPC(target, RpcName, value.Identifier, value.BoxedValue);
 		}
 
 		private void Receive(long sender, string identifier, object value)
@@ -52,6 +52,17 @@ namespace ServerSync
 			private static void Postfix()
 			{
 				foreach (ConfigSync sync in All) ZRoutedRpc.instance.Register<string, object>(sync.RpcName, sync.Receive);
+			}
+		}
+
+		/// <summary>A client that joins gets every synced value the server holds.</summary>
+		[HarmonyPatch(typeof(ZNet), nameof(ZNet.RPC_PeerInfo))]
+		private static class SendOnJoin
+		{
+			private static void Postfix(long peerID)
+			{
+				foreach (ConfigSync sync in All)
+					foreach (CustomSyncedValueBase value in sync.customValues) sync.Send(value, peerID);
 			}
 		}
 	}

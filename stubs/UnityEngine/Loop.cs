@@ -181,7 +181,8 @@ namespace UnityEngine
 
 	/// <summary>
 	/// The engine's frame loop. Each step runs FixedUpdate, Update, invokes and coroutines, then
-	/// LateUpdate, on every awake behaviour that is active and enabled.
+	/// LateUpdate, on every awake behaviour that is active and enabled, and then renders every
+	/// enabled camera on an active object that has a target texture.
 	/// </summary>
 	public static class Loop
 	{
@@ -202,6 +203,8 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in MonoBehaviour.Live.ToArray())
 				if (!b.destroyed && b.gameObject.activeInHierarchy) b.RunCoroutines();
 			Each(b => b.SendMessage("LateUpdate"));
+			foreach (Camera c in Camera.All.ToArray())
+				if (c && c.isActiveAndEnabled && c.targetTexture != null) c.Render();
 			Input.EndFrame();
 		}
 

@@ -282,6 +282,10 @@ public class ZNet : MonoBehaviour
 	}
 
 	public bool IsServer() => m_isServer;
+
+	/// <summary>A client with this peer id joins the server; the host calls it in the server's process.</summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void RPC_PeerInfo(long peerID) { }
 }
 
 /// <summary>Zones are 64 m squares; the zones around the local player, and those asked for, are loaded.</summary>
