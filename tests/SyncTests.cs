@@ -29,6 +29,15 @@ public class SyncTests
 		return Out.Serialize(settings);
 	}
 
+	/// <summary>Hands the client the settings of both files as they were, and writes the files back.</summary>
+	private static void Restore(string portals, string pieces)
+	{
+		ZRoutedRpc.instance.Deliver(2, Rpc, "PortalConfigYaml", Value<PortalConfig>(portals, "pp_plane_fire", c => { }));
+		ZRoutedRpc.instance.Deliver(2, Rpc, "PieceConfigYaml", Value<PieceConfig>(pieces, "portal_wood", c => { }));
+		File.WriteAllText(PortalsYml, portals);
+		File.WriteAllText(PiecesYml, pieces);
+	}
+
 	private static string Line(string file, string block, string key) =>
 		file.Split('\n').SkipWhile(l => l != block + ":").First(l => l.StartsWith("  " + key + ":"));
 
@@ -74,10 +83,7 @@ public class SyncTests
 		}
 		finally
 		{
-			ZRoutedRpc.instance.Deliver(2, Rpc, "PortalConfigYaml", Value<PortalConfig>(portals, "pp_plane_fire", c => { }));
-			ZRoutedRpc.instance.Deliver(2, Rpc, "PieceConfigYaml", Value<PieceConfig>(pieces, "portal_wood", c => { }));
-			File.WriteAllText(PortalsYml, portals);
-			File.WriteAllText(PiecesYml, pieces);
+			Restore(portals, pieces);
 		}
 	}
 
@@ -97,7 +103,7 @@ public class SyncTests
 
 		using var world = new GameWorld(server: false);
 		TeleportWorld artic = world.Place("pp_plane_artic_frame", Vector3.zero, 0f, "join");
-		GameObject chaos = world.Place("pp_plane_chaos_perm", new Vector3(0, 0, 10), 0f, "join").gameObject;
+		world.Place("pp_plane_chaos_perm", new Vector3(0, 0, 10), 0f, "join");
 		try
 		{
 			// The client's own settings differ until the server's arrive.
@@ -112,10 +118,7 @@ public class SyncTests
 		}
 		finally
 		{
-			ZRoutedRpc.instance.Deliver(1, Rpc, "PortalConfigYaml", Value<PortalConfig>(portals, "pp_plane_artic_frame", c => { }));
-			ZRoutedRpc.instance.Deliver(1, Rpc, "PieceConfigYaml", Value<PieceConfig>(pieces, "pp_plane_chaos_perm", c => { }));
-			File.WriteAllText(PortalsYml, portals);
-			File.WriteAllText(PiecesYml, pieces);
+			Restore(portals, pieces);
 		}
 	}
 
