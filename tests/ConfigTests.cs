@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PortalPlane.Example;
@@ -19,6 +20,10 @@ public class ConfigTests
 	/// <summary>The plug-in's one ConfigSync, as its Awake hands it to the settings at a start.</summary>
 	internal static ServerSync.ConfigSync Sync =>
 		(ServerSync.ConfigSync)typeof(PortalPlanePlugin).GetField("ConfigSync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
+	/// <summary>A value of the file as plain YAML reads it.</summary>
+	private static object Read(string file, string block, string key) =>
+		new YamlDotNet.Serialization.Deserializer().Deserialize<Dictionary<string, Dictionary<string, object>>>(File.ReadAllText(file))[block][key];
 
 	private static bool InTable(GameWorld world, string tool, GameObject prefab) =>
 		world.Db.GetItemPrefab(tool).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces.Contains(prefab);
@@ -46,9 +51,14 @@ public class ConfigTests
 		TeleportWorld fire = world.Place("pp_plane_fire", Vector3.zero, 0f, "config");
 		try
 		{
-			File.WriteAllText(PortalsYml, Host.Set(Host.Set(original, "pp_plane_fire", "activation_range", "8"), "portal_wood", "sfx_feedback_enabled", "true"));
+			File.WriteAllText(PortalsYml, Host.Set(Host.Set(Host.Set(original, "pp_plane_fire", "activation_range", "8"), "portal_wood", "sfx_feedback_enabled", "true"), "portal_wood", "portal_color_connected", "\"#00FF00\""));
 			Assert.True(Host.Until(() => fire.m_activationRange == 8f));
 			Assert.True(YAML.Portal.GetPortalConfig("portal_wood").SFXFeedbackEnabled);
+
+			// A restart writes the file anew: the hex colour is read back, not taken for a comment.
+			YAML.Portal.Initialize(Sync);
+			YAML.Portal.FinalizeAndSave();
+			Assert.Equal("#00FF00", Read(PortalsYml, "portal_wood", "portal_color_connected"));
 		}
 		finally
 		{
@@ -65,11 +75,11 @@ public class ConfigTests
 		using var world = new GameWorld();
 		GameObject wood = world.Scene.GetPrefab("portal_wood");
 		string edited = original.Replace("portal_wood:\n" + Block(original, "portal_wood") + "\n",
-			"portal_wood:\n  name: Gate\n  health: 500\n  damage_modifiers:\n    Fire: Resistant\n  tools: Hoe\n  category: Furniture\n  required_items:\n    Stone: 5\n\n");
+			"portal_wood:\n  name: \"Gate: one # two\"\n  health: 500\n  damage_modifiers:\n    Fire: Resistant\n  tools: Hoe\n  category: Furniture\n  required_items:\n    Stone: 5\n\n");
 		try
 		{
 			File.WriteAllText(PiecesYml, edited);
-			Assert.True(Host.Until(() => wood.GetComponent<Piece>().m_name == "Gate"));
+			Assert.True(Host.Until(() => wood.GetComponent<Piece>().m_name == "Gate: one # two"));
 			Piece piece = wood.GetComponent<Piece>();
 			Assert.Equal(("Stone", 5), (piece.m_resources.Single().m_resItem.name, piece.m_resources.Single().m_amount));
 			Assert.Equal(Piece.PieceCategory.Furniture, piece.m_category);
@@ -78,9 +88,10 @@ public class ConfigTests
 			Assert.False(InTable(world, "Hammer", wood));
 			Assert.True(InTable(world, "Hoe", wood));
 
-			// A restart reads the file, merges it and writes it anew: the modifier is read back.
+			// A restart reads the file, merges it and writes it anew: the modifier and the name are read back.
 			YAML.Piece.Initialize(Sync);
 			YAML.Piece.FinalizeAndSave();
+			Assert.Equal("Gate: one # two", Read(PiecesYml, "portal_wood", "name"));
 			string block = Block(File.ReadAllText(PiecesYml), "portal_wood");
 			Assert.Contains("  damage_modifiers:", block);
 			Assert.Contains("    Fire: Resistant", block);
@@ -123,7 +134,7 @@ public class ConfigTests
 	{
 		Host.Start();
 		string chaos = Block(File.ReadAllText(PiecesYml), "pp_plane_chaos_perm"), artic = Block(File.ReadAllText(PortalsYml), "pp_plane_artic_frame");
-		Assert.Contains("  name: Chaos Gate ", chaos);
+		Assert.Contains("  name: 'Chaos Gate' ", chaos);
 		Assert.Contains("  category: Custom ", chaos);
 		Assert.Contains("  custom_category: Portals ", chaos);
 		Assert.Contains("  exit_distance: 3 ", artic);

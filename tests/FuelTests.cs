@@ -27,7 +27,10 @@ public class FuelTests
 		TeleportWorld b = world.Place("pp_plane_fire", new Vector3(0, 0, 20), 180f, "fire");
 		Loop.Run(6f);
 		Assert.False(GameWorld.Linked(a, b));
-		Assert.True(Fuel(a).AddItem(world.Stack("Coal", 12)));
+		// Only the free 10 go in; the other 2 stay on the moved stack.
+		ItemDrop.ItemData coal = world.Stack("Coal", 12);
+		Assert.False(Fuel(a).AddItem(coal));
+		Assert.Equal(2, coal.m_stack);
 		Assert.True(Fuel(b).AddItem(world.Stack("Coal", 10)));
 		return (a, b);
 	}

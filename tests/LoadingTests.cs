@@ -52,17 +52,22 @@ public class LoadingTests
 			new ImageWriter().WriteJpg(new byte[16 * 16 * 3], 16, 16, ColorComponents.RedGreenBlue, jpg, 90);
 
 		var sizes = new List<(int, int)>();
+		var textures = new List<Texture>();
 		foreach (TeleportWorld portal in new[] { a, b })
 		{
 			Use(world, portal);
 			Assert.True(Loop.RunUntil(() => Group.alpha == 1f, 0.55f));
 			float shown = Time.time;
+			textures.Add(Picture.texture);
 			sizes.Add((Picture.texture.width, Picture.texture.height));
 			Assert.True(Loop.RunUntil(() => Group.alpha < 1f, 10f));
 			Assert.True(Time.time - shown >= 3f, $"shown {Time.time - shown} s");
 			Assert.True(Loop.RunUntil(() => Group.alpha == 0f, 0.55f));
 		}
 		Assert.Equal(new[] { (16, 16), (64, 32) }, sizes.OrderBy(s => s.Item1));
+		// The first teleport's image is destroyed once the second one's is shown.
+		Assert.False(textures[0]);
+		Assert.True(textures[1]);
 	});
 
 	[Fact]

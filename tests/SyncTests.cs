@@ -79,7 +79,7 @@ public class SyncTests
 
 			ZRoutedRpc.instance.Deliver(2, Rpc, "PieceConfigYaml", Value<PieceConfig>(pieces, "portal_wood", c => c.Name = "Gate"));
 			Assert.Equal("Gate", wood.GetComponent<Piece>().m_name);
-			Assert.Matches(@"^  name: Gate +# Default: Gate \|", Line(File.ReadAllText(PiecesYml), "portal_wood", "name"));
+			Assert.Matches(@"^  name: 'Gate' +# Default: Gate \|", Line(File.ReadAllText(PiecesYml), "portal_wood", "name"));
 		}
 		finally
 		{
@@ -114,7 +114,7 @@ public class SyncTests
 			Assert.Equal(3f, artic.m_exitDistance);
 			Assert.Matches(@"^  exit_distance: 3 ", Line(File.ReadAllText(PortalsYml), "pp_plane_artic_frame", "exit_distance"));
 			Assert.Equal("Chaos Gate", world.Scene.GetPrefab("pp_plane_chaos_perm").GetComponent<Piece>().m_name);
-			Assert.Matches(@"^  name: Chaos Gate ", Line(File.ReadAllText(PiecesYml), "pp_plane_chaos_perm", "name"));
+			Assert.Matches(@"^  name: 'Chaos Gate' ", Line(File.ReadAllText(PiecesYml), "pp_plane_chaos_perm", "name"));
 		}
 		finally
 		{

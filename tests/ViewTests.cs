@@ -149,6 +149,38 @@ public class ViewTests
 		frames = texture.updateCount;
 		for (int i = 0; i < 20; i++) Loop.Step();
 		Assert.Equal(frames + 20, texture.updateCount);
+
+		// Relinked to another plane, the view binds that plane's camera and switches the old one off.
+		TeleportWorld c = world.Place("pp_plane_special", new Vector3(300, 0, 2000), 180f, "live");
+		b.m_nview.GetZDO().SetConnection(ZDOExtraData.ConnectionType.Portal, ZDOID.None);
+		a.m_nview.GetZDO().SetConnection(ZDOExtraData.ConnectionType.Portal, c.m_nview.GetZDO().m_uid);
+		c.m_nview.GetZDO().SetConnection(ZDOExtraData.ConnectionType.Portal, a.m_nview.GetZDO().m_uid);
+		Loop.Run(1.1f);
+		Assert.Same(texture, View(c).GetComponentInChildren<Camera>(true).targetTexture);
+		Assert.False(camera.enabled);
+	});
+
+	[Fact]
+	public void ACaptureHandsTheCameraBackToTheLiveViewItDrawsInto() => WithSpecial(c =>
+	{
+		c.EnableLivePortal = true;
+		c.LivePortalResolution = 64;
+		c.ImagePortalResolution = 64;
+	}, () =>
+	{
+		using var world = new GameWorld();
+		TeleportWorld a = world.Place("pp_plane_special", new Vector3(500, 0, 0), 0f, "both");
+		TeleportWorld b = world.Place("pp_plane_special", new Vector3(500, 0, 1000), 180f, "both");
+		Stand(world, a, 5f, 0f);
+		var texture = Assert.IsType<RenderTexture>(Shown(a));
+		// With both modes on, the link starts b's capture; then the image view is turned off, so a's live view binds b's camera.
+		Assert.True(Loop.RunUntil(() => GameWorld.Linked(a, b), 10f));
+		Loop.Step();
+		Portal.GetPortalConfig("pp_plane_special").EnableImagePortal = false;
+		Assert.True(Loop.RunUntil(() => Snapshots(b) != null, 30f));
+		uint frames = texture.updateCount;
+		for (int i = 0; i < 10; i++) Loop.Step();
+		Assert.Equal(frames + 10, texture.updateCount);
 	});
 
 	[Fact]

@@ -114,7 +114,9 @@ namespace PortalPlane.Core
             }
 
             // The in-memory cache keeps the given textures, not decoded JPGs; only disk holds the
-            // compressed copy.
+            // compressed copy. The set of an earlier capture is destroyed.
+            if (portalImageCache[worldHash].TryGetValue(fileHash, out var previous))
+                foreach (var tex in previous) UnityEngine.Object.Destroy(tex);
             portalImageCache[worldHash][fileHash] = new List<UnityEngine.Texture2D>(renderTextures);
 
 			// Encoding happens on the main thread above; only file writing runs on a worker

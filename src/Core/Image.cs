@@ -21,6 +21,7 @@ public class Image : MonoBehaviour
     private MeshRenderer planeRenderer = null;
     private Camera portalCamera = null;
     private TeleportWorld teleportWorld = null;
+    private RenderTexture captureTexture = null;
 
     public void Initialize(Camera camera, TeleportWorld portal, MeshRenderer renderer, PortalConfig portalConfig)
     {
@@ -172,8 +173,10 @@ public class Image : MonoBehaviour
 
         int resolution = config.ImagePortalResolution ?? 512;
         // The depth buffer is needed for correct 3D rendering. The temporary texture is released
-        // after the loop.
-        RenderTexture tempRT = RenderTexture.GetTemporary(resolution, resolution, 16);
+        // after the loop, or in OnDestroy when the portal goes away during the capture.
+        RenderTexture tempRT = captureTexture = RenderTexture.GetTemporary(resolution, resolution, 16);
+        // The camera's own target (the live view's texture) is put back after the loop.
+        RenderTexture originalTarget = portalCamera.targetTexture;
         portalCamera.targetTexture = tempRT;
 
         for (int i = 0; i < steps; i++)
@@ -201,9 +204,16 @@ public class Image : MonoBehaviour
         // Puts the camera back as it was so live mode and later captures start from the original
         // orientation.
         portalCamera.transform.rotation = originalRotation;
+        portalCamera.targetTexture = originalTarget;
         portalCamera.gameObject.SetActive(false);
         RenderTexture.ReleaseTemporary(tempRT);
+        captureTexture = null;
 
         yield return Cache.SavePortalImageCompressed(ZNet.m_world, teleportWorld.m_nview.m_zdo, photos);
+    }
+
+    private void OnDestroy()
+    {
+        RenderTexture.ReleaseTemporary(captureTexture);
     }
 }

@@ -77,9 +77,10 @@ public class Live : MonoBehaviour
         }
 
         // Binding happens once per target. The destination camera stays enabled and aimed at this
-        // texture until the link changes.
+        // texture until the link changes; then it is switched off, so only the new one draws here.
         if (targetZDOID != lastLiveConnectionZDOID)
         {
+            if (targetCamera != null) targetCamera.enabled = false;
             ZDO targetZdo = ZDOMan.instance.GetZDO(targetZDOID);
             if (targetZdo == null)
             {

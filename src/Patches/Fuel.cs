@@ -323,9 +323,14 @@ namespace PortalPlane.Patches
             // Limit stack size to remaining capacity
             if (item.m_stack > remainingCapacity)
             {
-                // The incoming item's stack is trimmed in place to the free amount before the
-                // normal add runs.
-                item.m_stack = remainingCapacity;
+                // Only the free amount is added. The rest stays on the incoming stack and the add
+                // reports that not all of it went in, so the caller keeps the excess.
+                ItemDrop.ItemData part = item.Clone();
+                part.m_stack = remainingCapacity;
+                __instance.AddItem(part);
+                item.m_stack -= remainingCapacity;
+                __result = false;
+                return false;
             }
             
             return true;

@@ -267,6 +267,8 @@ public static class Loading
             var tex = new Texture2D(2, 2);
             _loadImageMethod.Invoke(null, new object[] { tex, fileData });
             
+            // The image loaded for the last teleport is destroyed, so decoded textures don't pile up.
+            if (_mediaImage.texture is Texture2D previous) UnityEngine.Object.Destroy(previous);
             _mediaImage.texture = tex;
             _mediaImage.color = Color.white;
         }

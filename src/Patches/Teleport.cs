@@ -539,7 +539,7 @@ namespace PortalPlane.Patches
 
             if (sfxFeedbackEnabled &&
                 (!lastSFXTime.ContainsKey(portalID) || currentTime - lastSFXTime[portalID] >= sfxInterval) &&
-                nview.IsValid())
+                nview.IsValid() && nview.IsOwner())
             {
                 lastSFXTime[portalID] = currentTime;
 
@@ -549,8 +549,8 @@ namespace PortalPlane.Patches
 
                 if (!string.IsNullOrEmpty(sfxName))
                 {
-                    // The sound is sent to every client. Each client plays it locally through
-                    // RPC_SpawnSFX.
+                    // Only the portal's owner sends the sound, to every client. Each client plays it
+                    // locally through RPC_SpawnSFX.
                     nview.InvokeRPC(ZNetView.Everybody, "PortalPlane_SpawnSFX", sfxName);
                 }
             }
@@ -561,7 +561,7 @@ namespace PortalPlane.Patches
 
             if (vfxFeedbackEnabled &&
                 (!lastVFXTime.ContainsKey(portalID) || currentTime - lastVFXTime[portalID] >= vfxInterval) &&
-                nview.IsValid())
+                nview.IsValid() && nview.IsOwner())
             {
                 lastVFXTime[portalID] = currentTime;
 
@@ -571,8 +571,8 @@ namespace PortalPlane.Patches
 
                 if (!string.IsNullOrEmpty(vfxName))
                 {
-                    // The effect is sent to every client, which spawns it locally through
-                    // RPC_SpawnVFX.
+                    // Only the portal's owner sends the effect, to every client, which spawns it
+                    // locally through RPC_SpawnVFX.
                     nview.InvokeRPC(ZNetView.Everybody, "PortalPlane_SpawnVFX", vfxName);
                 }
             }

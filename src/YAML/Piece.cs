@@ -666,8 +666,8 @@ public static class Piece
       sb.AppendLine("  # ===== DISPLAY =====");
       // Each "Default:" comment shows the value currently held, not the code default, so it
       // follows whatever the file last contained.
-      sb.AppendLine(PadToColumn($"  name: {F(cfg.Name)}", 100) + $"# Default: {F(cfg.Name)} | Display name for this piece");
-      sb.AppendLine(PadToColumn($"  description: {F(cfg.Description)}", 100) + $"# Default: {F(cfg.Description)} | Description for this piece");
+      sb.AppendLine(PadToColumn($"  name: {Quote(cfg.Name)}", 100) + $"# Default: {F(cfg.Name)} | Display name for this piece");
+      sb.AppendLine(PadToColumn($"  description: {Quote(cfg.Description)}", 100) + $"# Default: {F(cfg.Description)} | Description for this piece");
       sb.AppendLine();
 
       sb.AppendLine("  # ===== SPECIAL PROPERTIES =====");

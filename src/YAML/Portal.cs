@@ -594,8 +594,8 @@ namespace PortalPlane.YAML
                 sb.AppendLine("  # ===== COLOR FEEDBACK =====");
                 sb.AppendLine(PadToColumn($"  color_feedback_enabled: {FB(cfg.ColorFeedbackEnabled)}", 100) + $"# Default: {FB(cfg.ColorFeedbackEnabled)} | Options: true, false | Enable portal color feedback");
                 sb.AppendLine(PadToColumn($"  color_update_interval: {FN(cfg.ColorUpdateInterval)}", 100) + $"# Default: {FN(cfg.ColorUpdateInterval)} | Seconds between color updates (0.1-10)");
-                sb.AppendLine(PadToColumn($"  portal_color_connected: {cfg.PortalColorConnected}", 100) + $"# Default: {cfg.PortalColorConnected} | Color when connected (hex code or color name)");
-                sb.AppendLine(PadToColumn($"  portal_color_failed: {cfg.PortalColorFailed}", 100) + $"# Default: {cfg.PortalColorFailed} | Color when connection failed (hex code or color name)");
+                sb.AppendLine(PadToColumn($"  portal_color_connected: {YamlHelper.Quote(cfg.PortalColorConnected)}", 100) + $"# Default: {cfg.PortalColorConnected} | Color when connected (hex code or color name)");
+                sb.AppendLine(PadToColumn($"  portal_color_failed: {YamlHelper.Quote(cfg.PortalColorFailed)}", 100) + $"# Default: {cfg.PortalColorFailed} | Color when connection failed (hex code or color name)");
                 sb.AppendLine();
                 
                 // SFX

@@ -93,6 +93,7 @@ public class ZDO
 	public void SetRotation(Quaternion rot) => m_rotation = rot.eulerAngles;
 	public int GetPrefab() => m_prefab;
 	public void SetOwner(long uid) => owner = uid;
+	public bool IsOwner() => owner == ZDOMan.GetSessionID();
 
 	public void Set(string name, int value) => values[name.GetStableHashCode()] = value;
 	public void Set(string name, string value) => values[name.GetStableHashCode()] = value;
@@ -217,6 +218,7 @@ public class ZNetView : MonoBehaviour
 
 	public ZDO GetZDO() => m_zdo;
 	public bool IsValid() => m_zdo != null && m_zdo.IsValid();
+	public bool IsOwner() => m_zdo != null && m_zdo.IsOwner();
 
 	public void Register<T>(string name, Action<long, T> f) => rpcs[name] = (s, p) => f(s, (T)p[0]);
 

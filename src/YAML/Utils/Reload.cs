@@ -183,6 +183,12 @@ public static class YamlHelper
 			.WithTypeConverter(new InvariantDoubleConverter())
 			.WithTypeConverter(new InvariantDecimalConverter())
 			.WithTypeConverter(new InvariantIntConverter());
+
+	/// <summary>
+	/// A free-text value as a single-quoted scalar, so "#", ": " and quotes in it read back as
+	/// written; null stays empty.
+	/// </summary>
+	public static string Quote(string value) => value == null ? "" : "'" + value.Replace("'", "''") + "'";
 }
 
 /// <summary>
@@ -201,6 +207,8 @@ public static class Reload
 		// of this.
 		if (___m_firstSpawn)
 		{
+			// A new session waits its own five seconds, so the flag of the last one is cleared.
+			PlayerHasSpawned = false;
 			// Deferred settings are applied before the reload so the reload works on top of them.
 			Portal.ApplyDeferredConfigs();
 			Piece.ApplyDeferredConfigs();
