@@ -77,12 +77,12 @@ namespace PortalPlane.Core
 		{
 			Vector3 pos = zdo.m_position;
 			Vector3 rot = zdo.m_rotation;
-			string s = FormattableString.Invariant($"{pos.x:F3},{pos.y:F3},{pos.z:F3}|{rot.x:F3},{rot.y:F3},{rot.z:F3}");
+			string poseKey = FormattableString.Invariant($"{pos.x:F3},{pos.y:F3},{pos.z:F3}|{rot.x:F3},{rot.y:F3},{rot.z:F3}");
 
 			string worldHash = ToMD5Hash(world.m_seedName);
 			if (portalImageCache.TryGetValue(worldHash, out var worldCache))
 			{
-				string fileHash = ToMD5Hash(s);
+				string fileHash = ToMD5Hash(poseKey);
 				if (worldCache.TryGetValue(fileHash, out var tex))
 					return tex;
 			}
@@ -94,9 +94,9 @@ namespace PortalPlane.Core
 		{
 			Vector3 pos = zdo.m_position;
 			Vector3 rot = zdo.m_rotation;
-			string s = FormattableString.Invariant($"{pos.x:F3},{pos.y:F3},{pos.z:F3}|{rot.x:F3},{rot.y:F3},{rot.z:F3}");
+			string poseKey = FormattableString.Invariant($"{pos.x:F3},{pos.y:F3},{pos.z:F3}|{rot.x:F3},{rot.y:F3},{rot.z:F3}");
 			string worldHash = ToMD5Hash(world.m_seedName);
-			string fileHash = ToMD5Hash(s);
+			string fileHash = ToMD5Hash(poseKey);
 
 			if (!portalImageCache.ContainsKey(worldHash))
 				portalImageCache[worldHash] = new Dictionary<string, List<UnityEngine.Texture2D>>();

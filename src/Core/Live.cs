@@ -94,7 +94,7 @@ public class Live : MonoBehaviour
             ZNetView targetInstance = ZNetScene.instance.FindInstance(targetZdo);
             // Renderer here is this mod's portal component, not Unity's Renderer. The destination
             // must be instantiated nearby to have one.
-            if (targetInstance != null && targetInstance.TryGetComponent(out Renderer main))
+            if (targetInstance != null && targetInstance.TryGetComponent(out Renderer targetRenderer))
             {
                 // Only a plane whose material already uses a RenderTexture can show the live view.
                 // Otherwise the plane stays hidden.
@@ -103,9 +103,9 @@ public class Live : MonoBehaviour
                     planeRenderer.gameObject.SetActive(true);
 
                     // Assign the RenderTexture
-                    main.portalCamera.enabled = true; // Start rendering target portal
-                    main.portalCamera.targetTexture = rendererTexture;
-                    targetCamera = main.portalCamera;
+                    targetRenderer.portalCamera.enabled = true; // Start rendering target portal
+                    targetRenderer.portalCamera.targetTexture = rendererTexture;
+                    targetCamera = targetRenderer.portalCamera;
                     // The link is recorded only after a successful bind, so a failed attempt is
                     // retried on the next tick.
                     lastLiveConnectionZDOID = targetZDOID;

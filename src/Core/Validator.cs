@@ -6,7 +6,7 @@ using UnityEngine;
 namespace PortalPlane.Core
 {
     /// <summary>
-    /// Validates YAML-based portal configurations (NEW SYSTEM)
+    /// Validates YAML-based portal configurations
     /// Uses per-portal config instead of hardcoded settings
     /// </summary>
     public static class Validator
@@ -271,10 +271,10 @@ namespace PortalPlane.Core
             Vector3 portal2Forward = portal2Rot * Vector3.forward;
 
             // Calculate direction from Portal 2 to Portal 1
-            Vector3 aToBDirection = (portal1Pos - portal2Pos).normalized;   // Direction from Portal 2 to Portal 1
+            Vector3 portal2ToPortal1Direction = (portal1Pos - portal2Pos).normalized;   // Direction from Portal 2 to Portal 1
             // If both positions coincide, normalized gives a zero vector and Vector3.Angle returns
             // 0 for it, so FrontToFront then passes on direction.
-            Vector3 bToADirection = (portal2Pos - portal1Pos).normalized;   // Direction from Portal 1 to Portal 2
+            Vector3 portal1ToPortal2Direction = (portal2Pos - portal1Pos).normalized;   // Direction from Portal 1 to Portal 2
 
             // Vector3.Angle returns 0 to 180 degrees, so the tolerance is clamped to that range;
             // 180 accepts any orientation.
@@ -287,10 +287,10 @@ namespace PortalPlane.Core
             {
                 // Portal 1 front to Portal 2 back: portals must face same general direction
                 // Portal 1 forward should align with Portal 2 forward (both pointing same way)
-                float dotProduct = Vector3.Angle(portal1Forward, portal2Forward);
+                float forwardAngle = Vector3.Angle(portal1Forward, portal2Forward);
                 // Only the two rotations are compared in this mode; where the portals stand does
                 // not matter.
-                if (dotProduct > toleranceAngle)
+                if (forwardAngle > toleranceAngle)
                 {
                     errorMessage = "Portals must be aligned front-to-back";
                     return false;
@@ -300,10 +300,10 @@ namespace PortalPlane.Core
             {
                 // Portal 1 back to Portal 2 back: portals must face opposite directions
                 // Portal 1 forward should be opposite to Portal 2 forward (both pointing outward)
-                float dotProduct = Vector3.Angle(portal1Forward, portal2Forward);
+                float forwardAngle = Vector3.Angle(portal1Forward, portal2Forward);
                 // Example: forwards 170 degrees apart with a tolerance of 15 gives |180 - 170| =
                 // 10, which passes; 150 degrees apart gives 30 and fails.
-                if (Mathf.Abs(180f - dotProduct) > toleranceAngle)
+                if (Mathf.Abs(180f - forwardAngle) > toleranceAngle)
                 {
                     errorMessage = "Portals must be aligned back-to-back";
                     return false;
@@ -312,15 +312,15 @@ namespace PortalPlane.Core
             else // FrontToFront (default) - portals must face each other
             {
                 // Portal 1 should face toward Portal 2: angle between portal1Forward and direction to Portal2 should be near 0
-                float a1Dot = Vector3.Angle(portal1Forward, bToADirection);
+                float portal1FacingAngle = Vector3.Angle(portal1Forward, portal1ToPortal2Direction);
 
                 // Portal 2 should face toward Portal 1: angle between portal2Forward and direction to Portal1 should be near 0
-                float a2Dot = Vector3.Angle(portal2Forward, aToBDirection);
+                float portal2FacingAngle = Vector3.Angle(portal2Forward, portal2ToPortal1Direction);
 
                 // Both portals must point at each other. Example: with a tolerance of 30, portal 1
                 // aimed 20 degrees off the line and portal 2 aimed 40 degrees off fails on portal
                 // 2.
-                if (a1Dot > toleranceAngle || a2Dot > toleranceAngle)
+                if (portal1FacingAngle > toleranceAngle || portal2FacingAngle > toleranceAngle)
                 {
                     errorMessage = "Portals must face each other";
                     return false;
@@ -543,7 +543,7 @@ namespace PortalPlane.Core
 
         /// <summary>
         /// Get all validation errors for two portals in a single call
-        /// NEW SYSTEM - uses per-portal YAML configs instead of hardcoded settings
+        /// Uses per-portal YAML configs instead of hardcoded settings
         /// </summary>
         public static List<ValidationError> GetAllValidationErrors(
             Vector3 portal1Pos, Quaternion portal1Rot, string portal1Prefab,
@@ -580,7 +580,7 @@ namespace PortalPlane.Core
         }
 
         /// <summary>
-        /// Collect terrain distance errors using YAML config (NEW SYSTEM)
+        /// Collect terrain distance errors using YAML config
         /// </summary>
         private static void CollectTerrainDistanceErrorsYaml(Vector3 portalPosition, PortalConfig config, List<ValidationError> verticalErrors, List<ValidationError> horizontalErrors, string prefix = "")
         {
@@ -682,7 +682,7 @@ namespace PortalPlane.Core
     }
 
         /// <summary>
-        /// Can portals connect using YAML config (NEW SYSTEM)
+        /// Can portals connect using YAML config
         /// </summary>
         private static bool CanPortalsConnectYaml(Vector3 portal1Pos, Quaternion portal1Rot, Vector3 portal2Pos, Quaternion portal2Rot, PortalConfig config, List<ValidationError> errors)
         {
@@ -720,8 +720,8 @@ namespace PortalPlane.Core
                 {
                     // Portal 1 front to Portal 2 back: portals must face same general direction
                     // Portal 1 forward should align with Portal 2 forward
-                    float dotProduct = Vector3.Angle(portal1Forward, portal2Forward);
-                    if (dotProduct > toleranceAngle)
+                    float forwardAngle = Vector3.Angle(portal1Forward, portal2Forward);
+                    if (forwardAngle > toleranceAngle)
                     {
                         errors.Add(new ValidationError(ErrorType.Facing, "Portals must be aligned front-to-back"));
                     }
@@ -730,8 +730,8 @@ namespace PortalPlane.Core
                 {
                     // Portal 1 back to Portal 2 back: portals must face opposite directions
                     // Portal 1 forward should be opposite to Portal 2 forward
-                    float dotProduct = Vector3.Angle(portal1Forward, portal2Forward);
-                    if (Mathf.Abs(180f - dotProduct) > toleranceAngle)
+                    float forwardAngle = Vector3.Angle(portal1Forward, portal2Forward);
+                    if (Mathf.Abs(180f - forwardAngle) > toleranceAngle)
                     {
                         errors.Add(new ValidationError(ErrorType.Facing, "Portals must be aligned back-to-back"));
                     }
@@ -740,14 +740,13 @@ namespace PortalPlane.Core
                 {
                     // Portal 1 should face toward Portal 2
                     Vector3 portal1ToTarget = (portal2Pos - portal1Pos).normalized;
-                    float a1Dot = Vector3.Angle(portal1Forward, portal1ToTarget);
+                    float portal1FacingAngle = Vector3.Angle(portal1Forward, portal1ToTarget);
 
                     // Portal 2 should face toward Portal 1
-                    Vector3 target2Forward = portal2Rot * Vector3.forward;
                     Vector3 target2ToOrigin = (portal1Pos - portal2Pos).normalized;
-                    float a2Dot = Vector3.Angle(target2Forward, target2ToOrigin);
+                    float portal2FacingAngle = Vector3.Angle(portal2Forward, target2ToOrigin);
 
-                    if (a1Dot > toleranceAngle || a2Dot > toleranceAngle)
+                    if (portal1FacingAngle > toleranceAngle || portal2FacingAngle > toleranceAngle)
                     {
                         errors.Add(new ValidationError(ErrorType.Facing, "Portals must face each other"));
                     }
@@ -793,18 +792,18 @@ namespace PortalPlane.Core
 
             int checkMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "terrain");
 
-            Vector3 front1Dir = portal1CheckFront ? (portal1Rot * Vector3.forward) : (portal1Rot * Vector3.back);
+            Vector3 checkDir1 = portal1CheckFront ? (portal1Rot * Vector3.forward) : (portal1Rot * Vector3.back);
             Vector3 rayOrigin1 = portal1Pos + Vector3.up * 0.5f;
             // Any hit counts; unlike HasObstruction, there is no separate collider test.
-            if (Physics.Raycast(rayOrigin1, front1Dir, checkDist, checkMask))
+            if (Physics.Raycast(rayOrigin1, checkDir1, checkDist, checkMask))
             {
                 string side = portal1CheckFront ? "front" : "back";
                 errors.Add(new ValidationError(ErrorType.Obstruction, $"Portal {side} is obstructed"));
             }
 
-            Vector3 front2Dir = portal2CheckFront ? (portal2Rot * Vector3.forward) : (portal2Rot * Vector3.back);
+            Vector3 checkDir2 = portal2CheckFront ? (portal2Rot * Vector3.forward) : (portal2Rot * Vector3.back);
             Vector3 rayOrigin2 = portal2Pos + Vector3.up * 0.5f;
-            if (Physics.Raycast(rayOrigin2, front2Dir, checkDist, checkMask))
+            if (Physics.Raycast(rayOrigin2, checkDir2, checkDist, checkMask))
             {
                 string side = portal2CheckFront ? "front" : "back";
                 // Only the target's message carries the "Target: " prefix, matching its terrain
