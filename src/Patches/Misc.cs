@@ -19,8 +19,8 @@ public static class Misc
 		{
 			// Every AudioSource in the bundle's prefabs is routed to the first SFX mixer group, so
 			// the game's SFX volume applies to them.
-			UnityEngine.Audio.AudioMixerGroup[]? SFX = __instance.m_masterMixer.FindMatchingGroups("SFX");
-			if (SFX == null || SFX.Length == 0)
+			UnityEngine.Audio.AudioMixerGroup[]? sfxGroups = __instance.m_masterMixer.FindMatchingGroups("SFX");
+			if (sfxGroups == null || sfxGroups.Length == 0)
 				return;
 
 			foreach (var prefabObj in PrefabManager.RegisterAssetBundle("pp_bundle", "assets").LoadAllAssets<GameObject>())
@@ -33,7 +33,7 @@ public static class Misc
 					if (audioSource == null)
 						continue;
 
-					audioSource.outputAudioMixerGroup = SFX[0];
+					audioSource.outputAudioMixerGroup = sfxGroups[0];
 				}
 			}
 		}

@@ -204,11 +204,11 @@ namespace PortalPlane.Patches
 
 			// The target is read from the portal's connection now; if it is unlinked the pending
 			// entry holds None and the postfix moves nothing.
-			var zdoid = portal.GetComponent<ZNetView>()?.GetZDO()?.GetConnectionZDOID(ZDOExtraData.ConnectionType.Portal) ?? ZDOID.None;
+			var targetPortalID = portal.GetComponent<ZNetView>()?.GetZDO()?.GetConnectionZDOID(ZDOExtraData.ConnectionType.Portal) ?? ZDOID.None;
 			_pendingTameTeleports[player.GetPlayerID()] = new PendingTameTeleport
 			{
 				Tames = tames,
-				TargetPortalID = zdoid
+				TargetPortalID = targetPortalID
 			};
 
 			return true;

@@ -101,10 +101,10 @@ namespace PortalPlane.Patches
                     var nextPos = nextZDO.GetPosition();
                     var nextRot = nextZDO.GetRotation();
 
-                    var portalPrefab = portalZDO.GetPrefab();
-                    var nextPrefab = nextZDO.GetPrefab();
-                    var portalPrefabName = ZNetScene.instance?.GetPrefab(portalPrefab)?.name ?? "";
-                    var nextPrefabName = ZNetScene.instance?.GetPrefab(nextPrefab)?.name ?? "";
+                    var portalPrefabHash = portalZDO.GetPrefab();
+                    var nextPrefabHash = nextZDO.GetPrefab();
+                    var portalPrefabName = ZNetScene.instance?.GetPrefab(portalPrefabHash)?.name ?? "";
+                    var nextPrefabName = ZNetScene.instance?.GetPrefab(nextPrefabHash)?.name ?? "";
 
                     var errors = Validator.GetAllValidationErrors(portalPos, portalRot, portalPrefabName,
                                                                     nextPos, nextRot, nextPrefabName);
@@ -141,8 +141,7 @@ namespace PortalPlane.Patches
                         Teleport.SetPortalErrors(portalZDO, errors);
                         Teleport.SetPortalErrors(nextZDO, errors);
 
-                        var config = Portal.GetPortalConfig(portalPrefabName);
-                        ShowErrorToNearbyPlayers(portalPos, errors[0].Message, config);
+                        ShowErrorToNearbyPlayers(portalPos, errors[0].Message, portalConfig);
                     }
                     else
                     {
