@@ -74,7 +74,7 @@ public static class Piece
     {
       // The registered defaults are copied before _pieceConfigs is replaced by the file's
       // contents, so the merge loop below can still read them.
-      Dictionary<string, PieceConfig> tempConfigs = new(_pieceConfigs);
+      Dictionary<string, PieceConfig> registeredConfigs = new(_pieceConfigs);
 
       if (File.Exists(ConfigFilePath))
       {
@@ -117,7 +117,7 @@ public static class Piece
         }
       }
 
-      foreach (KeyValuePair<string, PieceConfig> kvp in tempConfigs)
+      foreach (KeyValuePair<string, PieceConfig> kvp in registeredConfigs)
       {
         if (!_pieceConfigs.TryGetValue(kvp.Key, out PieceConfig? existingConfig))
         {
@@ -125,32 +125,32 @@ public static class Piece
           continue;
         }
 
-        PieceConfig newConfig = kvp.Value;
+        PieceConfig registeredConfig = kvp.Value;
         // Each ??= fills a field only when the file left it null. A value the file sets
         // explicitly, including false or 0, is kept.
-        existingConfig.Name ??= newConfig.Name;
-        existingConfig.Description ??= newConfig.Description;
-        existingConfig.AdminOnly ??= newConfig.AdminOnly;
-        existingConfig.Comfort ??= newConfig.Comfort;
-        existingConfig.Health ??= newConfig.Health;
-        existingConfig.DamageModifiers ??= newConfig.DamageModifiers;
-        existingConfig.MaterialType ??= newConfig.MaterialType;
-        existingConfig.NoRoofWear ??= newConfig.NoRoofWear;
-        existingConfig.NoSupportWear ??= newConfig.NoSupportWear;
-        existingConfig.AshDamageImmune ??= newConfig.AshDamageImmune;
-        existingConfig.AshDamageResist ??= newConfig.AshDamageResist;
-        existingConfig.Burnable ??= newConfig.Burnable;
-        existingConfig.Supports ??= newConfig.Supports;
-        existingConfig.MinToolTier ??= newConfig.MinToolTier;
-        existingConfig.Tools ??= newConfig.Tools;
-        existingConfig.Category ??= newConfig.Category;
-        existingConfig.CustomCategory ??= newConfig.CustomCategory;
-        existingConfig.CraftingStation ??= newConfig.CraftingStation;
-        existingConfig.CustomCraftingStation ??= newConfig.CustomCraftingStation;
-        existingConfig.RequiredItems ??= newConfig.RequiredItems;
-        existingConfig.ExtendsStation ??= newConfig.ExtendsStation;
-        existingConfig.CustomExtendStation ??= newConfig.CustomExtendStation;
-        existingConfig.MaxStationDistance ??= newConfig.MaxStationDistance;
+        existingConfig.Name ??= registeredConfig.Name;
+        existingConfig.Description ??= registeredConfig.Description;
+        existingConfig.AdminOnly ??= registeredConfig.AdminOnly;
+        existingConfig.Comfort ??= registeredConfig.Comfort;
+        existingConfig.Health ??= registeredConfig.Health;
+        existingConfig.DamageModifiers ??= registeredConfig.DamageModifiers;
+        existingConfig.MaterialType ??= registeredConfig.MaterialType;
+        existingConfig.NoRoofWear ??= registeredConfig.NoRoofWear;
+        existingConfig.NoSupportWear ??= registeredConfig.NoSupportWear;
+        existingConfig.AshDamageImmune ??= registeredConfig.AshDamageImmune;
+        existingConfig.AshDamageResist ??= registeredConfig.AshDamageResist;
+        existingConfig.Burnable ??= registeredConfig.Burnable;
+        existingConfig.Supports ??= registeredConfig.Supports;
+        existingConfig.MinToolTier ??= registeredConfig.MinToolTier;
+        existingConfig.Tools ??= registeredConfig.Tools;
+        existingConfig.Category ??= registeredConfig.Category;
+        existingConfig.CustomCategory ??= registeredConfig.CustomCategory;
+        existingConfig.CraftingStation ??= registeredConfig.CraftingStation;
+        existingConfig.CustomCraftingStation ??= registeredConfig.CustomCraftingStation;
+        existingConfig.RequiredItems ??= registeredConfig.RequiredItems;
+        existingConfig.ExtendsStation ??= registeredConfig.ExtendsStation;
+        existingConfig.CustomExtendStation ??= registeredConfig.CustomExtendStation;
+        existingConfig.MaxStationDistance ??= registeredConfig.MaxStationDistance;
       }
 
       // The synced value is created only once, on the first finalize, and only when a ConfigSync

@@ -138,9 +138,7 @@ namespace PortalPlane.YAML
                 // Snapshot of the registered defaults, taken before _portalConfigs is swapped for
                 // the file contents. The merge below reads from this copy.
                 Dictionary<string, PortalConfig> registeredConfigs = new Dictionary<string, PortalConfig>(_portalConfigs);
-                bool fileExists = File.Exists(ConfigFilePath);
-                
-                if (fileExists)
+                if (File.Exists(ConfigFilePath))
                 {
                     // This read is outside the try block, so an I/O failure here propagates to the
                     // caller instead of being logged.
@@ -482,9 +480,8 @@ namespace PortalPlane.YAML
                 sb.AppendLine(PadToColumn($"  fuel_item: {cfg.FuelItem}", 100) + $"# Default: {cfg.FuelItem} | Item consumed as fuel (e.g., Coal, Wood)");
                 sb.AppendLine(PadToColumn($"  fuel_consumption_rate: {FN(cfg.FuelConsumptionRate)}", 100) + $"# Default: {FN(cfg.FuelConsumptionRate)} | Items consumed per interval");
                 sb.AppendLine(PadToColumn($"  fuel_consumption_interval: {FN(cfg.FuelConsumptionInterval)}", 100) + $"# Default: {FN(cfg.FuelConsumptionInterval)} | Seconds between fuel consumption");
-                // FuelCapacity is matched as int and passed to FN as a float. Any other value,
-                // including null, is written as 0.
-                sb.AppendLine(PadToColumn($"  fuel_capacity: {FN(cfg.FuelCapacity is int i ? i : null)}", 100) + $"# Default: {FN(cfg.FuelCapacity is int d ? d : null)} | Max fuel items portal can hold");
+                // FuelCapacity is passed to FN as a float; null is written as 0.
+                sb.AppendLine(PadToColumn($"  fuel_capacity: {FN(cfg.FuelCapacity)}", 100) + $"# Default: {FN(cfg.FuelCapacity)} | Max fuel items portal can hold");
                 sb.AppendLine();
                 
                 // Tame
@@ -519,8 +516,8 @@ namespace PortalPlane.YAML
                 }
                 
                 sb.AppendLine(PadToColumn($"  tame_fuel_cost_item: {cfg.TameFuelCostItem}", 100) + $"# Default: {cfg.TameFuelCostItem} | Item consumed per tame teleported (e.g., Coins, Honey)");
-                // The same int pattern as fuel_capacity. A null amount is written as 0.
-                sb.AppendLine(PadToColumn($"  tame_fuel_cost_amount: {FN(cfg.TameFuelCostAmount is int a1 ? a1 : null)}", 100) + $"# Default: {FN(cfg.TameFuelCostAmount is int c ? c : null)} | Amount consumed per tame");
+                // As with fuel_capacity, a null amount is written as 0.
+                sb.AppendLine(PadToColumn($"  tame_fuel_cost_amount: {FN(cfg.TameFuelCostAmount)}", 100) + $"# Default: {FN(cfg.TameFuelCostAmount)} | Amount consumed per tame");
                 sb.AppendLine();
                 
                 // Items
@@ -643,8 +640,7 @@ namespace PortalPlane.YAML
                 sb.AppendLine();
             }
             
-            string result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
         
         /// <summary>

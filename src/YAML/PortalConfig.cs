@@ -9,7 +9,7 @@ namespace PortalPlane.YAML
     /// </summary>
     public class PortalConfig
     {
-        // === TIER 1: CORE GAMEPLAY ===
+        // === CORE GAMEPLAY ===
         
         /// <summary>
         /// ActivationRange: 0-1000, Default: 5
@@ -135,7 +135,7 @@ namespace PortalPlane.YAML
         /// </summary>
         public List<string> ItemBlacklist { get; set; }
         
-        // === TIER 2: CHECKS ===
+        // === CHECKS ===
         
         /// <summary>
         /// TerrainDistanceEnabled: true/false, Default: true
@@ -224,7 +224,7 @@ namespace PortalPlane.YAML
         /// </summary>
         public float? ObstructionCheckDistance { get; set; }
         
-        // === TIER 3: FEEDBACK ===
+        // === FEEDBACK ===
         
         /// <summary>
         /// ErrorMessagesEnabled: true/false, Default: true
@@ -386,7 +386,7 @@ namespace PortalPlane.YAML
         /// </summary>
         public int? LivePortalResolution { get; set; }
 
-        // === TIER 4: ADVANCED INTEGRATIONS ===
+        // === ADVANCED INTEGRATIONS ===
 
         /// <summary>
         /// LoadingScreenMode: "Static" or "DataBind", Default: "Static"
